@@ -5,7 +5,6 @@ using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Content;
 using Microsoft.Xna.Framework.Audio;
 using Microsoft.Xna.Framework.Input;
-using Microsoft.Xna.Framework.Net;
 using FarseerPhysics;
 using Microsoft.Xna.Framework.Media;
 using Pinball360.Base;
@@ -49,6 +48,7 @@ namespace Pinball360
             udt = dt;
 
             table.Update(udt);
+            tweaker.Update();
 
             return true;
         }
@@ -56,6 +56,7 @@ namespace Pinball360
         public override void Render(SpriteBatch sb, float dt)
         {
             table.Render();
+            tweaker.Draw();
         }
     }
 }

@@ -1,14 +1,9 @@
 using System;
 using Microsoft.Xna.Framework;
 using Pinball360.Base;
-using Pinball360.Base.Obj;
-using Pinball360.Base.Target;
-using Pinball360.Base.Target.Named;
 using FarseerPhysics.Collision.Shapes;
 using FarseerPhysics.Factories;
-using Pinball360.Colliders;
 using FarseerPhysics.Dynamics;
-using FarseerPhysics.Dynamics.Joints;
 using Microsoft.Xna.Framework.Audio;
 
 namespace Pinball

@@ -402,7 +402,7 @@ namespace Pinball360
             }
         }
 
-        protected void Fade(FadeState state, Color color, float time, Action action)
+        protected void Fade(FadeState state, Color color, float time, Action action = null)
         {
             fadeState = state;
             fadeColor = color;

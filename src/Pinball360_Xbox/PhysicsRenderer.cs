@@ -3,9 +3,7 @@ using Microsoft.Xna.Framework.Graphics;
 using FarseerPhysics.Dynamics;
 using Microsoft.Xna.Framework;
 using Pinball360.Base;
-using Pinball360.Base.Obj;
 using FarseerPhysics.Common;
-using Pinball360.Base.Target;
 
 namespace Pinball360
 {

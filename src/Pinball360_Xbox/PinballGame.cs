@@ -10,7 +10,6 @@ using Pinball360;
 using FarseerPhysics;
 using FarseerPhysics.Dynamics;
 using DalriNo;
-using Microsoft.Xna.Framework.Storage;
 using Pinball360.ScoreSharing;
 namespace Pinball360
 {

@@ -7,13 +7,12 @@ using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework.Media;
-using Farseer.Physics.Factories;
-using Farseer.Physics.Dynamics;
-using Farseer.Physics.Collision;
+using FarseerPhysics.Factories;
+using FarseerPhysics.Dynamics;
+using FarseerPhysics.Collision;
 using Pinball360.Base;
 using Pinball360;
 
-using FarseerFramework;
 
 namespace Pinball
 {

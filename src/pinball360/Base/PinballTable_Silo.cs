@@ -7,10 +7,8 @@ using Microsoft.Xna.Framework.Audio;
 
 namespace Pinball
 {
-    public class PinballTable_Silo : Pinball360.Base.PinballTable
+    public partial class PinballTable_Silo : Pinball360.Base.PinballTable
     {
-        protected override int TableWidth { get { return 536; } }
-        private bool enteredRamp = false;
         public override void Render()
         {
             spriteBatch.Begin(

@@ -4,7 +4,6 @@ using Microsoft.Xna.Framework;
 using FarseerPhysics;
 using Pinball360;
 using Pinball360.Base;
-using Pinball360.LightningPhysics;
 
 namespace Pinball
 {
