@@ -17,21 +17,20 @@ namespace Pinball360
 
         public static void Run<T>() where T : Game, new()
         {
-            Exception exception = null;
+            T game = null;
             try
             {
-                using (var game = new T())
-                    game.Run();
+                game = new T();
+                game.Run();
             }
             catch (Exception e)
             {
-                exception = e;
+                // The failed game stays undisposed: closing its SDL display before the next window crashes Mesa's GLX.
+                using (var errorGame = new ExceptionGame(e))
+                    errorGame.Run();
+                return;
             }
-            if (exception != null)
-            {
-                using (var game = new ExceptionGame(exception))
-                    game.Run();
-            }
+            game.Dispose();
         }
 
         public ExceptionGame(Exception exception)

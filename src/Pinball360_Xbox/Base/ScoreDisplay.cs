@@ -76,7 +76,6 @@ namespace Pinball360.Base
         public void LoadContent(ContentManager content, string folder)
         {
             font = content.Load<SpriteFont>("ScoreFont");
-            font.DefaultCharacter = font.DefaultCharacter ?? '?';
             panel = content.Load<Texture2D>(folder + @"\ScoreDisplay");
         }
 
@@ -228,7 +227,7 @@ namespace Pinball360.Base
             else if (wordTime > 0f)
             {
                 var size = font.MeasureString(Word);
-                float scale = Math.Min(1f, 72f / size.Y);
+                float scale = Math.Min(2f, 72f / size.Y);
                 var pos = new Vector2(640f - size.X * scale / 2f, y + (80f - size.Y * scale) / 2f);
                 for (int i = 0; i < Word.Length; i++)
                 {
@@ -308,19 +307,19 @@ namespace Pinball360.Base
             {
                 string name = local ? Settings.HiscoreNames[i] : PinballGame.ScoreShare.Names[i];
                 if (string.IsNullOrEmpty(name)) continue;
-                int y = 392 + (i % 5) * 48;
-                Text(sb, (i + 1) + ".", new Rectangle(555, y, 50, 44), 0f, color);
-                Text(sb, name, new Rectangle(610, y, 330, 44), 0f, color);
-                Text(sb, N(local ? Settings.HiscoreScores[i] : PinballGame.ScoreShare.Scores[i]), new Rectangle(950, y, 210, 44), 1f, color);
+                int y = 400 + (i % 5) * 48;
+                Text(sb, (i + 1) + ".", new Rectangle(555, y, 50, 32), 0f, color);
+                Text(sb, name, new Rectangle(610, y, 330, 32), 0f, color);
+                Text(sb, N(local ? Settings.HiscoreScores[i] : PinballGame.ScoreShare.Scores[i]), new Rectangle(950, y, 210, 32), 1f, color);
             }
         }
 
-        // Draws text inside r, scaled down to fit, aligned 0 left .. 1 right, centred vertically
+        // Draws text inside r, scaled to fit (at most twice), aligned 0 left .. 1 right, centred vertically
         void Text(SpriteBatch sb, string text, Rectangle r, float align, Color color)
         {
             if (string.IsNullOrEmpty(text)) return;
             var size = font.MeasureString(text);
-            float scale = Math.Min(1f, Math.Min(r.Width / size.X, r.Height / size.Y));
+            float scale = Math.Min(2f, Math.Min(r.Width / size.X, r.Height / size.Y));
             var pos = new Vector2(r.X + (r.Width - size.X * scale) * align, r.Y + (r.Height - size.Y * scale) / 2f);
             sb.DrawString(font, text, pos, color, 0f, Vector2.Zero, scale, SpriteEffects.None, 0f);
         }

@@ -1,0 +1,141 @@
+using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Audio;
+using Microsoft.Xna.Framework.GamerServices;
+using Microsoft.Xna.Framework.Input;
+using Xunit;
+
+namespace Pinball360.Tests
+{
+    public class MenuTests
+    {
+        static TestGame StartMenu()
+        {
+            var game = new TestGame();
+            game.Run(7.5f);
+            Assert.IsType<GameState_Menu>(game.State);
+            return game;
+        }
+
+        static object Menu(TestGame game, string field)
+        {
+            return TestGame.Get(game.State, field);
+        }
+
+        static void Select(TestGame game, int item)
+        {
+            for (int i = 0; i < item; i++)
+                game.Press(1, Buttons.DPadDown);
+            game.Run(0.3f);
+            game.Press(1, Buttons.A);
+            game.Run(2f);
+        }
+
+        [Fact]
+        public void DPadMovesTheSelectionXSwitchesLocalAndGlobalYTurnsThePage()
+        {
+            using (var game = StartMenu())
+            {
+                game.Press(1, Buttons.DPadDown);
+                game.Press(1, Buttons.DPadDown);
+                game.Press(1, Buttons.DPadUp);
+                Assert.Equal(1, Menu(game, "selection"));
+
+                game.Run(0.3f);
+                game.Press(1, Buttons.X);
+                Assert.False((bool)Menu(game, "showLocalScores"));
+                for (int i = 0; i < 6; i++)
+                    game.Press(1, Buttons.Y);
+                Assert.Equal(1, Menu(game, "currentScorePage"));
+            }
+        }
+
+        [Fact]
+        public void OptionsChangeVolumesAndCorrectionAndAreSavedOnLeaving()
+        {
+            using (var game = StartMenu())
+            {
+                Select(game, 1);
+                Assert.Equal(Pinball360.Menu.Options, Menu(game, "currentMenu"));
+
+                game.Press(1, Buttons.DPadLeft);
+                Assert.Equal(3, Settings.MusicVolume);
+                Assert.Equal(0.6f, ((SoundEffectInstance)TestGame.Get(typeof(AudioService), "music")).Volume, 3);
+
+                game.Press(1, Buttons.DPadDown);
+                game.Press(1, Buttons.DPadDown);
+                game.Run(0.3f);
+                game.Press(1, Buttons.DPadRight);
+                game.Render();
+                var effect = ((PostProcess)TestGame.Get(game, "postProcess")).Effect;
+                Assert.Equal(0.36f, effect.Parameters["CorrectionLevel"].GetValueSingle(), 3);
+
+                game.Press(1, Buttons.B);
+                game.Run(2f);
+                Assert.Equal(Pinball360.Menu.Main, Menu(game, "currentMenu"));
+                Settings.MusicVolume = 0;
+                Settings.ColorCorrection = 0;
+                Settings.Load();
+                Assert.Equal(3, Settings.MusicVolume);
+                Assert.Equal(3, Settings.ColorCorrection);
+            }
+        }
+
+        [Fact]
+        public void InstructionsShowControlsThenTwoRulesPagesThenCredits()
+        {
+            using (var game = StartMenu())
+            {
+                Select(game, 2);
+                Assert.Equal(Pinball360.Menu.Instructions, Menu(game, "currentMenu"));
+                Assert.True((bool)Menu(game, "showControls"));
+
+                game.Press(1, Buttons.DPadDown);
+                Assert.True((bool)Menu(game, "showInstructions"));
+                game.Run(0.3f);
+                game.Press(1, Buttons.A);
+                Assert.Equal(1, Menu(game, "rules"));
+                game.Press(1, Buttons.A);
+                Assert.Equal(0, Menu(game, "rules"));
+
+                game.Press(1, Buttons.DPadDown);
+                Assert.True((bool)Menu(game, "showCredits"));
+            }
+        }
+
+        [Fact]
+        public void SignInIsOfferedWhileAPadHasNoGamerAndSignsItIn()
+        {
+            using (var game = StartMenu())
+            {
+                Assert.False((bool)Menu(game, "allControllersConnected"));
+                Select(game, 3);
+                Assert.Equal("Gamer1", Gamer.SignedInGamers[PlayerIndex.One].Gamertag);
+                Assert.True((bool)Menu(game, "allControllersConnected"));
+            }
+        }
+
+        [Fact]
+        public void BuyWithoutAGamerAsksToSignInAndTheGameStaysATrial()
+        {
+            using (var game = StartMenu())
+            {
+                Select(game, 4);
+                Assert.NotNull(Gamer.SignedInGamers[PlayerIndex.One]);
+                Assert.True(Guide.IsTrialMode);
+                Assert.Equal(0, Menu(game, "selection"));
+            }
+        }
+
+        [Fact]
+        public void ExitSavesTheSharedScoresAndEndsTheProgram()
+        {
+            using (var game = StartMenu())
+            {
+                PinballGame.ScoreShare.AddScore("SAM", 5000);
+                Select(game, 5);
+                Assert.True(game.IsExiting);
+                Assert.Equal("SAM", new ScoreSharing.ScoreShare(null).Names[0]);
+            }
+        }
+    }
+}
