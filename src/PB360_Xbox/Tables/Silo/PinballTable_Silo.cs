@@ -287,8 +287,8 @@ namespace Pinball
 
             drop1Action = new Action(() =>
             {
-                if (lights[LightDrop1B].State == TableLightState.Off &&
-                    lights[LightDrop1C].State == TableLightState.Off)
+                if (lights[LightDrop1B].State == TableLightState.On &&
+                    lights[LightDrop1C].State == TableLightState.On)
                 {
                     AudioService.PlaySound("DropTargetComplete");
                     EnableHardboiledCollect(0);
@@ -304,10 +304,10 @@ namespace Pinball
             });
             drop2Action = new Action(() =>
             {
-                if (lights[LightDrop2A].State == TableLightState.Off &&
-                    lights[LightDrop2B].State == TableLightState.Off &&
-                    lights[LightDrop2C].State == TableLightState.Off &&
-                    lights[LightDrop2D].State == TableLightState.Off)
+                if (lights[LightDrop2A].State == TableLightState.On &&
+                    lights[LightDrop2B].State == TableLightState.On &&
+                    lights[LightDrop2C].State == TableLightState.On &&
+                    lights[LightDrop2D].State == TableLightState.On)
                 {
                     AudioService.PlaySound("DropTargetComplete");
                     drop2Completed = true;
@@ -323,10 +323,10 @@ namespace Pinball
             });
             drop3Action = new Action(() =>
             {
-                if (lights[LightDrop3A].State == TableLightState.Off &&
-                    lights[LightDrop3B].State == TableLightState.Off &&
-                    lights[LightDrop3C].State == TableLightState.Off &&
-                    lights[LightDrop3D].State == TableLightState.Off)
+                if (lights[LightDrop3A].State == TableLightState.On &&
+                    lights[LightDrop3B].State == TableLightState.On &&
+                    lights[LightDrop3C].State == TableLightState.On &&
+                    lights[LightDrop3D].State == TableLightState.On)
                 {
                     AudioService.PlaySound("DropTargetComplete");
                     drop3Completed = true;
