@@ -559,7 +559,7 @@ namespace Pinball
                     pinball.Render(spriteBatch, pinballTexture, i, scrollPosition, false);
                 }                
                 spriteBatch.End();
-                spriteBatch.Begin(SpriteSortMode.BackToFront, BlendState.NonPremultiplied, SamplerState.LinearClamp, null, null);
+                spriteBatch.Begin(SpriteSortMode.Deferred, BlendState.NonPremultiplied, SamplerState.LinearClamp, null, null);
                 
             }
         }

@@ -169,9 +169,15 @@ namespace Pinball360.Tests
             {
                 var table = TableTests.Table(game);
                 TestGame.Call(table, "StartPlay");
-                game.Run(5f);
+                game.Run(2f);
+                Light(game, Silo.LightHoleA).Set(TableLightState.Flicker, 0.15f);
+                Touch(game, 277, 327);
+                long score = TableTests.Player(game).Score;
+                game.Run(2.5f);
                 TableTests.Drain(game);
                 Assert.Equal(PinballTableState.StateNewBall, Table<PinballTableState>(game, "state"));
+                Assert.False(Table<bool>(game, "crimeSpree"));
+                Assert.Equal(score, TableTests.Player(game).Score);
                 game.Run(5f);
                 Assert.Equal(PinballTableState.StatePlunger, Table<PinballTableState>(game, "state"));
                 Assert.Equal(1, TableTests.Player(game).BallNumber);

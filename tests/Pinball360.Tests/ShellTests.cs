@@ -38,5 +38,17 @@ namespace Pinball360.Tests
             Assert.Equal(1, runs);
             Assert.Equal(1, chained);
         }
+    
+        [Fact]
+        public void TheSharedListKeepsItsBestTwentyFiveInOrder()
+        {
+            var share = new ScoreSharing.ScoreShare(null);
+            for (int i = 0; i < 30; i++)
+                share.AddScore("P" + i, 1000000000L + (i * 7) % 30);
+            Assert.Equal(25, share.Scores.Length);
+            for (int i = 0; i < 25; i++)
+                Assert.Equal(1000000029L - i, share.Scores[i]);
+            Assert.Equal("P17", share.Names[0]);
+        }
     }
 }

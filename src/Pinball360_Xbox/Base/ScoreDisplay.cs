@@ -284,7 +284,7 @@ namespace Pinball360.Base
                     for (int i = 0; i < 4; i++)
                     {
                         if (!joined[i]) continue;
-                        var r = new Rectangle(640 - 160 * n + 320 * column++ + 10, y + 6, 300, 34);
+                        var r = new Rectangle(325 + 640 * column++ / n, y + 6, 640 / n - 10, 34);
                         Text(sb, names[i], r, 0.5f, Lit);
                         r.Y += 34;
                         Text(sb, N(finalScores[i]) + (placements[i] >= 0 ? "  #" + (placements[i] + 1) : ""), r, 0.5f, Lit);
@@ -292,11 +292,12 @@ namespace Pinball360.Base
                     break;
             }
 
-            Text(sb, l1, new Rectangle(20, y + 6, 360, 34), 0f, Lit);
-            Text(sb, l2, new Rectangle(20, y + 40, 360, 34), 0f, Lit);
-            Text(sb, c, new Rectangle(400, y + 4, 480, 72), 0.5f, Lit);
-            Text(sb, r1, new Rectangle(900, y + 6, 360, 34), 1f, Lit);
-            Text(sb, r2, new Rectangle(900, y + 40, 360, 34), 1f, Lit);
+            // Within the middle 640 pixels, which the sidebars of every zoom leave free
+            Text(sb, l1, new Rectangle(330, y + 8, 170, 30), 0f, Lit);
+            Text(sb, l2, new Rectangle(330, y + 42, 170, 30), 0f, Lit);
+            Text(sb, c, new Rectangle(510, y + 4, 260, 72), 0.5f, Lit);
+            Text(sb, r1, new Rectangle(780, y + 8, 170, 30), 1f, Lit);
+            Text(sb, r2, new Rectangle(780, y + 42, 170, 30), 1f, Lit);
         }
 
         public void RenderForMenu(SpriteBatch sb, float visibility, bool local, int page)
