@@ -26,11 +26,7 @@ static class Program
 
     static void Main(string[] args)
     {
-        var pads = new IntPtr[args.Length > 0 ? int.Parse(args[0]) : 1];
-        SDL_Init(0x200 | 0x2000);
-        for (int i = 0; i < pads.Length; i++)
-            pads[i] = SDL_JoystickOpen(SDL_JoystickAttachVirtual(1, 6, 15, 1));
-
+        var pads = Attach(args.Length > 0 ? int.Parse(args[0]) : 1);
         new Thread(() =>
         {
             string line;
@@ -44,7 +40,16 @@ static class Program
         Pinball360.ExceptionGame.Run<Pinball360.PinballGame>();
     }
 
-    static bool Apply(IntPtr[] pads, string[] words)
+    internal static IntPtr[] Attach(int count)
+    {
+        var pads = new IntPtr[count];
+        SDL_Init(0x200 | 0x2000);
+        for (int i = 0; i < count; i++)
+            pads[i] = SDL_JoystickOpen(SDL_JoystickAttachVirtual(1, 6, 15, 1));
+        return pads;
+    }
+
+    internal static bool Apply(IntPtr[] pads, string[] words)
     {
         int pad;
         float x, y;

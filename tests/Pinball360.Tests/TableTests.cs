@@ -12,18 +12,18 @@ namespace Pinball360.Tests
     /// </summary>
     public class TableTests
     {
-        public static object Table(TestGame game)
+        internal static object Table(TestGame game)
         {
             return TestGame.Get(game.State, "table");
         }
 
-        public static T Get<T>(object target, string name)
+        internal static T Get<T>(object target, string name)
         {
             return (T)TestGame.Get(target, name);
         }
 
         // The game state is entered as the menu enters it; pads 1..players join and the first ball rests on the plunger.
-        public static TestGame StartGame(int players = 1)
+        internal static TestGame StartGame(int players = 1)
         {
             var game = new TestGame(players);
             TestGame.Call(TestGame.Get(game, "states"), "ChangeTo", "Game");
@@ -38,17 +38,17 @@ namespace Pinball360.Tests
             return game;
         }
 
-        public static Pinball360.Base.Pinball Ball(TestGame game)
+        internal static Pinball360.Base.Pinball Ball(TestGame game)
         {
             return Get<Pinball360.Base.Pinball>(Table(game), "pinball");
         }
 
-        public static Player Player(TestGame game)
+        internal static Player Player(TestGame game)
         {
             return Get<Player>(Table(game), "player");
         }
 
-        public static void Drain(TestGame game)
+        internal static void Drain(TestGame game)
         {
             Ball(game).Position = new Vector2(16f, 56f);
             game.Run(TestGame.Frame);

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.IO.IsolatedStorage;
 using System.Reflection;
 using System.Runtime.CompilerServices;
-using System.Runtime.InteropServices;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Input;
@@ -15,23 +14,11 @@ namespace Pinball360.Tests
 {
     /// <summary>
     /// PinballGame as Program.Main starts it, run one fixed 1/60 s frame at a time: SDL's events are pumped as the
-    /// game's own loop does, and its pads are SDL virtual game controllers, attached as stubs/VirtualGamePad does.
+    /// game's own loop does, and its pads are the SDL virtual game controllers of stubs/VirtualGamePad.
     /// </summary>
     public class TestGame : PinballGame
     {
         public const float Frame = 1f / 60f;
-        const string Sdl = "libSDL2-2.0.so.0";
-
-        [DllImport(Sdl)] static extern int SDL_JoystickAttachVirtual(int type, int axes, int buttons, int hats);
-        [DllImport(Sdl)] static extern IntPtr SDL_JoystickOpen(int index);
-        [DllImport(Sdl)] static extern int SDL_JoystickSetVirtualButton(IntPtr joystick, int button, byte value);
-        [DllImport(Sdl)] static extern int SDL_JoystickSetVirtualAxis(IntPtr joystick, int axis, short value);
-
-        static readonly Buttons[] buttons =
-        {
-            Buttons.A, Buttons.B, Buttons.X, Buttons.Y, Buttons.Back, Buttons.BigButton, Buttons.Start, Buttons.LeftStick,
-            Buttons.RightStick, Buttons.LeftShoulder, Buttons.RightShoulder, Buttons.DPadUp, Buttons.DPadDown, Buttons.DPadLeft, Buttons.DPadRight
-        };
 
         // Settings and shared scores are kept in a folder of this test run, not in the user's own.
         [ModuleInitializer]
@@ -56,9 +43,7 @@ namespace Pinball360.Tests
             // MonoGame shuts OpenAL down when a game is disposed and starts it only once a process.
             Call(typeof(Game).Assembly.GetType("Microsoft.Xna.Framework.Audio.OpenALSoundController"), "EnsureInitialized");
 
-            pads = new IntPtr[padCount];
-            for (int i = 0; i < padCount; i++)
-                pads[i] = SDL_JoystickOpen(SDL_JoystickAttachVirtual(1, 6, 15, 1));
+            pads = Program.Attach(padCount);
             RunOneFrame();
         }
 
@@ -84,10 +69,7 @@ namespace Pinball360.Tests
 
         public void Set(int pad, Buttons button, bool down)
         {
-            if (button == Buttons.LeftTrigger || button == Buttons.RightTrigger)
-                SDL_JoystickSetVirtualAxis(pads[pad - 1], button == Buttons.LeftTrigger ? 4 : 5, down ? short.MaxValue : short.MinValue);
-            else
-                SDL_JoystickSetVirtualButton(pads[pad - 1], Array.IndexOf(buttons, button), (byte)(down ? 1 : 0));
+            Program.Apply(pads, new[] { pad.ToString(), button.ToString(), down ? "down" : "up" });
         }
 
         public void Press(int pad, Buttons button)
