@@ -71,6 +71,10 @@ namespace Pinball360.Tests
                 Assert.Equal(1, Player(game).BallNumber);
                 game.Run(4f);
                 Assert.True(Get<bool>(table, "ballOnPlunger"));
+                game.Set(1, Buttons.X, true);
+                game.Run(0.2f);
+                Assert.True(Get<float>(table, "peekPos") > 0.5f);
+                game.Set(1, Buttons.X, false);
 
                 game.Set(1, Buttons.A, true);
                 game.Run(1f);
