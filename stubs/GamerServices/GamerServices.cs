@@ -1,6 +1,7 @@
 // Stand-in for XNA's Microsoft.Xna.Framework.GamerServices (the Xbox Guide, signed-in gamers, trial mode and the
 // marketplace): sign-in and billing services of a console that MonoGame lacks and no registry serves. Only the
-// members Pinball 360 calls. Nobody is signed in at start; the game is a trial and stays one (unpaid).
+// members Pinball 360 calls. Nobody is signed in at start; the game is a trial and stays one (unpaid). The keyboard
+// input is typed in the game window.
 using System;
 using System.Threading;
 using Microsoft.Xna.Framework.Input;
@@ -15,12 +16,7 @@ namespace Microsoft.Xna.Framework.GamerServices
     {
         public GamerServicesComponent(Game game) : base(game)
         {
-        }
-
-        public override void Update(GameTime gameTime)
-        {
-            Guide.CompleteKeyboardInput();
-            base.Update(gameTime);
+            game.Window.TextInput += (sender, e) => Guide.TypeKey(e.Character, e.Key);
         }
     }
 
@@ -114,6 +110,7 @@ namespace Microsoft.Xna.Framework.GamerServices
 
         public static IAsyncResult BeginShowKeyboardInput(PlayerIndex player, string title, string description, string defaultText, AsyncCallback callback, object state)
         {
+            Console.WriteLine(title + " " + description);
             keyboardInput = new KeyboardInput { Text = defaultText, Callback = callback, AsyncState = state };
             return keyboardInput;
         }
@@ -123,12 +120,21 @@ namespace Microsoft.Xna.Framework.GamerServices
             return ((KeyboardInput)result).Text;
         }
 
-        // The player accepts the default text on the frame after the keyboard was shown.
-        internal static void CompleteKeyboardInput()
+        // The player types the text in the game window: Backspace takes the last character off, Enter ends it,
+        // Escape backs out (EndShowKeyboardInput then returns null).
+        internal static void TypeKey(char character, Keys key)
         {
             var input = keyboardInput;
             if (input == null)
                 return;
+            if (key == Keys.Back && input.Text.Length > 0)
+                input.Text = input.Text.Substring(0, input.Text.Length - 1);
+            else if (!char.IsControl(character))
+                input.Text += character;
+            if (key != Keys.Enter && key != Keys.Escape)
+                return;
+            if (key == Keys.Escape)
+                input.Text = null;
             keyboardInput = null;
             input.IsCompleted = true;
             if (input.Callback != null)

@@ -1,6 +1,7 @@
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Audio;
 using Microsoft.Xna.Framework.GamerServices;
+using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using Xunit;
 
@@ -126,12 +127,36 @@ namespace Pinball360.Tests
             }
         }
 
+        // Whether anything is drawn in the rectangle of the menu's frame, which the blank art fills with one colour
+        static bool Drawn(TestGame game, Rectangle rectangle)
+        {
+            game.Render();
+            var frame = (Texture2D)TestGame.Get(TestGame.Get(game, "postProcess"), "rt");
+            var pixels = new Color[rectangle.Width * rectangle.Height];
+            frame.GetData(0, rectangle, pixels, 0, pixels.Length);
+            return System.Array.Exists(pixels, pixel => pixel != pixels[0]);
+        }
+
+        [Fact]
+        public void TheHiscorePanelShowsEveryPlaceWithAScoreAlsoWithoutAName()
+        {
+            using (var game = StartMenu())
+            {
+                Settings.HiscoreNames[1] = "";
+                Settings.HiscoreNames[2] = "";
+                Settings.HiscoreScores[2] = 0;
+                Assert.True(Drawn(game, new Rectangle(555, 448, 50, 32)));
+                Assert.False(Drawn(game, new Rectangle(555, 496, 605, 32)));
+            }
+        }
+
         [Fact]
         public void ExitSavesTheSharedScoresAndEndsTheProgram()
         {
             using (var game = StartMenu())
             {
-                PinballGame.ScoreShare.AddScore("SAM", 5000);
+                // Written into the list, not added: only exit itself saves it
+                PinballGame.ScoreShare.Names[0] = "SAM";
                 Select(game, 5);
                 Assert.True(game.IsExiting);
                 Assert.Equal("SAM", new ScoreSharing.ScoreShare(null).Names[0]);

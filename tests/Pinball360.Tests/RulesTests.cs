@@ -55,6 +55,32 @@ namespace Pinball360.Tests
         }
 
         [Fact]
+        public void HardboiledLettersCollectedAtTheSubwayShowUntilTheNextGame()
+        {
+            using (var game = TableTests.StartGame())
+            {
+                Touch(game, 294, 291);
+                game.Run(0.5f);
+                Light(game, Silo.LightSubway).Set(TableLightState.Flicker, 0.15f);
+                Touch(game, 342, 85);
+                var display = Table<ScoreDisplay>(game, "scoreDisplay");
+                var letters = TableTests.Get<bool[]>(display, "letters");
+                Assert.True(letters[0]);
+
+                TestGame.Call(TableTests.Table(game), "StartPlay");
+                game.Run(10.5f);
+                var player = TableTests.Player(game);
+                player.Score = player.Bonus = 0;
+                player.BallNumber = 3;
+                TableTests.Drain(game);
+                game.Run(3f);
+                game.Press(1, Buttons.Start);
+                Assert.Equal(ScoreDisplayState.Join, TableTests.Get<ScoreDisplayState>(display, "state"));
+                Assert.DoesNotContain(true, letters);
+            }
+        }
+
+        [Fact]
         public void SubwayAndRampLaddersScoreInStepsAndLightTheBonusHoles()
         {
             using (var game = TableTests.StartGame())

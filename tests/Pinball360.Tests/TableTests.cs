@@ -152,7 +152,7 @@ namespace Pinball360.Tests
         }
 
         [Fact]
-        public void TwoPlayersTakeTurnsAndBothGuestsHiscoresAreEnteredAtGameOver()
+        public void TwoPlayersTakeTurnsAndBothGuestsTypeTheirHiscoreNamesAtGameOver()
         {
             using (var game = StartGame(2))
             {
@@ -176,11 +176,18 @@ namespace Pinball360.Tests
                 Drain(game);
                 game.Run(3f);
 
+                // Player one types a name over the default; player two backs out and keeps the player's name
+                Assert.True(Guide.IsVisible);
+                game.Type("\b\b\b\b\b\b\b\bMarlowe\r");
+                Assert.True(Guide.IsVisible);
+                game.Type("Vivian\x1b");
+                Assert.False(Guide.IsVisible);
                 Assert.Equal(PinballTableState.StateInvite, Get<PinballTableState>(table, "state"));
-                Assert.Equal("PLAYER 1", Settings.HiscoreNames[4]);
+                Assert.Equal("Marlowe", Settings.HiscoreNames[4]);
                 Assert.Equal(3503000, Settings.HiscoreScores[4]);
                 Assert.Equal("PLAYER 2", Settings.HiscoreNames[6]);
                 var display = Get<ScoreDisplay>(table, "scoreDisplay");
+                Assert.Equal("Marlowe", display.Player1Name);
                 Assert.Equal(4, display.Player1FinalPlacement);
                 Assert.Equal(6, display.Player2FinalPlacement);
             }

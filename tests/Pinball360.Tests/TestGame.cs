@@ -80,6 +80,17 @@ namespace Pinball360.Tests
             Run(0.1f);
         }
 
+        // Typed in the game window as MonoGame's SDL platform raises it: '\b' is Backspace, '\r' Enter, '\x1b' Escape.
+        public void Type(string text)
+        {
+            foreach (var character in text)
+            {
+                var key = character == '\b' ? Keys.Back : character == '\r' ? Keys.Enter : character == '\x1b' ? Keys.Escape : Keys.None;
+                Call(Window, "OnTextInput", new TextInputEventArgs(character, key));
+            }
+            Run(0.1f);
+        }
+
         // The keys MonoGame's SDL platform holds down now.
         public static List<Keys> KeyboardKeys
         {

@@ -13,25 +13,45 @@ namespace Pinball360.Base
     /// </summary>
     public class ScoreDisplay
     {
-        const float Lowest = 640f, Range = 60f, MoveSpeed = 120f;
-        const float JoinTime = 5f, CrimeSpreeTime = 30f, GameOverTime = 8f, WordTime = 2f;
+        const float Lowest = 640f;
+        const float Range = 60f;
+        const float MoveSpeed = 120f;
+        const float JoinTime = 5f;
+        const float CrimeSpreeTime = 30f;
+        const float GameOverTime = 8f;
+        const float WordTime = 2f;
         const string Word = "HARDBOILED";
-        static readonly Color Lit = new Color(255, 176, 64), Dim = new Color(80, 56, 20);
+        static readonly Color Lit = new Color(255, 176, 64);
+        static readonly Color Dim = new Color(80, 56, 20);
 
         SpriteFont font;
         Texture2D panel;
         ScoreDisplayState state;
-        // stateTime: seconds left of Join, PlayingCrimeSpree or GameOver; count: bonus count time, -1 when not counting
-        float stateTime, messageTime, messageFlicker, wordTime, count = -1f;
+        // Seconds left of Join, PlayingCrimeSpree or GameOver
+        float stateTime;
+        float messageTime;
+        float messageFlicker;
+        float wordTime;
+        // Seconds the bonus has counted, -1 when it isn't counting
+        float count = -1f;
         string message;
-        bool speedUp, extraBall, quitAsked, quitInGame;
-        long score, counted, jackpot, jackpotStart;
-        readonly bool[] letters = new bool[10], joined = new bool[4];
+        bool speedUp;
+        bool extraBall;
+        bool quitAsked;
+        bool quitInGame;
+        long score;
+        long counted;
+        long jackpot;
+        long jackpotStart;
+        readonly bool[] letters = new bool[10];
+        readonly bool[] joined = new bool[4];
         readonly string[] names = new string[4];
         readonly long[] finalScores = new long[4];
         readonly int[] placements = new int[4];
 
-        public event EventHandler PlayersJoined, BonusCounted, CrimeSpreeEnded;
+        public event EventHandler PlayersJoined;
+        public event EventHandler BonusCounted;
+        public event EventHandler CrimeSpreeEnded;
 
         public int PlayerNumber { get; set; }
         public string Name { get; set; }
@@ -83,7 +103,7 @@ namespace Pinball360.Base
         {
             if (state == ScoreDisplayState.Jackpot)
             {
-                ShowMessage("JACKPOT " + N(jackpot), 3f, 0.1f);
+                ShowMessage("JACKPOT " + Number(jackpot), 3f, 0.1f);
                 jackpot = jackpotStart;
                 return;
             }
@@ -92,7 +112,12 @@ namespace Pinball360.Base
                 ShowMessage("EXTRA BALL", 1.5f, 0.1f);
                 return;
             }
-            if (state == ScoreDisplayState.Join) Array.Clear(joined, 0, 4);
+            if (state == ScoreDisplayState.Join)
+            {
+                // A new game: nobody has joined yet and no letter is collected
+                Array.Clear(joined, 0, 4);
+                Array.Clear(letters, 0, 10);
+            }
             this.state = state;
             stateTime = state == ScoreDisplayState.Join ? JoinTime :
                 state == ScoreDisplayState.PlayingCrimeSpree ? CrimeSpreeTime :
@@ -126,7 +151,7 @@ namespace Pinball360.Base
         public void RaiseJackpot(int amount, bool show)
         {
             jackpot += amount;
-            if (show) ShowMessage("JACKPOT " + N(jackpot), 2f, 0.1f);
+            if (show) ShowMessage("JACKPOT " + Number(jackpot), 2f, 0.1f);
         }
 
         public void Hardboiled(int half, bool b0, bool b1, bool b2, bool b3, bool b4)
@@ -187,7 +212,8 @@ namespace Pinball360.Base
                     score += counted;
                     counted = 0;
                     count = -1f;
-                    BonusCounted?.Invoke(this, EventArgs.Empty);
+                    if (BonusCounted != null)
+                        BonusCounted(this, EventArgs.Empty);
                 }
             }
 
@@ -196,12 +222,17 @@ namespace Pinball360.Base
                 stateTime -= speedUp ? dt * 4f : dt;
                 if (stateTime <= 0f)
                 {
-                    if (state == ScoreDisplayState.Join) PlayersJoined?.Invoke(this, EventArgs.Empty);
+                    if (state == ScoreDisplayState.Join)
+                    {
+                        if (PlayersJoined != null)
+                            PlayersJoined(this, EventArgs.Empty);
+                    }
                     else if (state == ScoreDisplayState.GameOver) state = ScoreDisplayState.Invite;
                     else
                     {
                         state = ScoreDisplayState.Playing;
-                        CrimeSpreeEnded?.Invoke(this, EventArgs.Empty);
+                        if (CrimeSpreeEnded != null)
+                            CrimeSpreeEnded(this, EventArgs.Empty);
                     }
                 }
             }
@@ -213,16 +244,20 @@ namespace Pinball360.Base
             int y = (int)(Lowest - ExtraPixels);
             sb.Draw(panel, new Rectangle(0, y, 1280, 80), Color.White);
 
-            string l1 = "", l2 = "", c = "", r1 = "", r2 = "";
+            string leftTop = "";
+            string leftBottom = "";
+            string centre = "";
+            string rightTop = "";
+            string rightBottom = "";
             if (quit && quitAsked)
             {
-                c = quitInGame ? "END GAME?" : "QUIT?";
-                r1 = "A YES   B NO";
-                if (quitInGame) r2 = "X MENU";
+                centre = quitInGame ? "END GAME?" : "QUIT?";
+                rightTop = "A YES   B NO";
+                if (quitInGame) rightBottom = "X MENU";
             }
             else if (messageTime > 0f)
             {
-                if (messageFlicker <= 0f || (int)(messageTime / messageFlicker) % 2 == 0) c = message;
+                if (messageFlicker <= 0f || (int)(messageTime / messageFlicker) % 2 == 0) centre = message;
             }
             else if (wordTime > 0f)
             {
@@ -238,66 +273,70 @@ namespace Pinball360.Base
             }
             else if (count >= 0f)
             {
-                l1 = "BONUS " + N(Bonus);
-                l2 = "X " + BonusMultiplier;
-                c = N(Score);
-                if (extraBall) r1 = "EXTRA BALL";
+                leftTop = "BONUS " + Number(Bonus);
+                leftBottom = "X " + BonusMultiplier;
+                centre = Number(Score);
+                if (extraBall) rightTop = "EXTRA BALL";
             }
-            else switch (state)
+            else
             {
-                case ScoreDisplayState.Invite:
-                    c = "PRESS START";
-                    break;
-                case ScoreDisplayState.Join:
-                    l1 = "PLAYER";
-                    for (int i = 0; i < 4; i++) if (joined[i]) l1 += " " + (i + 1);
-                    l2 = "JOINED";
-                    c = ((int)Math.Ceiling(stateTime)).ToString();
-                    r1 = "PRESS START";
-                    r2 = "TO JOIN";
-                    break;
-                case ScoreDisplayState.Plunger:
-                    l1 = "PLAYER " + PlayerNumber;
-                    l2 = Name;
-                    c = N(Score);
-                    r1 = "BALL " + BallNumber;
-                    break;
-                case ScoreDisplayState.Playing:
-                case ScoreDisplayState.PlayingCrimeSpree:
-                    bool spree = state == ScoreDisplayState.PlayingCrimeSpree;
-                    l1 = spree ? "CRIME SPREE" : "PLAYER " + PlayerNumber;
-                    l2 = spree ? (int)Math.Ceiling(stateTime) + " SEC" : "BALL " + BallNumber;
-                    c = TrialLock ? "TRIAL OVER" : N(spree ? CrimeSpreeScore : Score);
-                    if (HoldBonus) r1 = "BONUS HELD";
-                    if (Guide.IsTrialMode) r2 = "TRIAL " + Math.Max(0, TrialTimer);
-                    break;
-                case ScoreDisplayState.Tilt:
-                    c = "TILT";
-                    break;
-                case ScoreDisplayState.GameOverWait:
-                    c = "GAME OVER";
-                    break;
-                case ScoreDisplayState.GameOver:
-                    // One column (name; score and hiscore place) for each joined player, centred
-                    int n = 0, column = 0;
-                    for (int i = 0; i < 4; i++) if (joined[i]) n++;
-                    for (int i = 0; i < 4; i++)
-                    {
-                        if (!joined[i]) continue;
-                        var r = new Rectangle(325 + 640 * column++ / n, y + 6, 640 / n - 10, 34);
-                        Text(sb, names[i], r, 0.5f, Lit);
-                        r.Y += 34;
-                        Text(sb, N(finalScores[i]) + (placements[i] >= 0 ? "  #" + (placements[i] + 1) : ""), r, 0.5f, Lit);
-                    }
-                    break;
+                switch (state)
+                {
+                    case ScoreDisplayState.Invite:
+                        centre = "PRESS START";
+                        break;
+                    case ScoreDisplayState.Join:
+                        leftTop = "PLAYER";
+                        for (int i = 0; i < 4; i++) if (joined[i]) leftTop += " " + (i + 1);
+                        leftBottom = "JOINED";
+                        centre = ((int)Math.Ceiling(stateTime)).ToString();
+                        rightTop = "PRESS START";
+                        rightBottom = "TO JOIN";
+                        break;
+                    case ScoreDisplayState.Plunger:
+                        leftTop = "PLAYER " + PlayerNumber;
+                        leftBottom = Name;
+                        centre = Number(Score);
+                        rightTop = "BALL " + BallNumber;
+                        break;
+                    case ScoreDisplayState.Playing:
+                    case ScoreDisplayState.PlayingCrimeSpree:
+                        bool spree = state == ScoreDisplayState.PlayingCrimeSpree;
+                        leftTop = spree ? "CRIME SPREE" : "PLAYER " + PlayerNumber;
+                        leftBottom = spree ? (int)Math.Ceiling(stateTime) + " SEC" : "BALL " + BallNumber;
+                        centre = TrialLock ? "TRIAL OVER" : Number(spree ? CrimeSpreeScore : Score);
+                        if (HoldBonus) rightTop = "BONUS HELD";
+                        if (Guide.IsTrialMode) rightBottom = "TRIAL " + Math.Max(0, TrialTimer);
+                        break;
+                    case ScoreDisplayState.Tilt:
+                        centre = "TILT";
+                        break;
+                    case ScoreDisplayState.GameOverWait:
+                        centre = "GAME OVER";
+                        break;
+                    case ScoreDisplayState.GameOver:
+                        // One column (name; score and hiscore place) for each joined player, centred
+                        int columns = 0;
+                        int column = 0;
+                        for (int i = 0; i < 4; i++) if (joined[i]) columns++;
+                        for (int i = 0; i < 4; i++)
+                        {
+                            if (!joined[i]) continue;
+                            var rectangle = new Rectangle(325 + 640 * column++ / columns, y + 6, 640 / columns - 10, 34);
+                            Text(sb, names[i], rectangle, 0.5f, Lit);
+                            rectangle.Y += 34;
+                            Text(sb, Number(finalScores[i]) + (placements[i] >= 0 ? "  #" + (placements[i] + 1) : ""), rectangle, 0.5f, Lit);
+                        }
+                        break;
+                }
             }
 
             // Within the middle 640 pixels, which the sidebars of every zoom leave free
-            Text(sb, l1, new Rectangle(330, y + 8, 170, 30), 0f, Lit);
-            Text(sb, l2, new Rectangle(330, y + 42, 170, 30), 0f, Lit);
-            Text(sb, c, new Rectangle(510, y + 4, 260, 72), 0.5f, Lit);
-            Text(sb, r1, new Rectangle(780, y + 8, 170, 30), 1f, Lit);
-            Text(sb, r2, new Rectangle(780, y + 42, 170, 30), 1f, Lit);
+            Text(sb, leftTop, new Rectangle(330, y + 8, 170, 30), 0f, Lit);
+            Text(sb, leftBottom, new Rectangle(330, y + 42, 170, 30), 0f, Lit);
+            Text(sb, centre, new Rectangle(510, y + 4, 260, 72), 0.5f, Lit);
+            Text(sb, rightTop, new Rectangle(780, y + 8, 170, 30), 1f, Lit);
+            Text(sb, rightBottom, new Rectangle(780, y + 42, 170, 30), 1f, Lit);
         }
 
         public void RenderForMenu(SpriteBatch sb, float visibility, bool local, int page)
@@ -306,27 +345,27 @@ namespace Pinball360.Base
             var color = new Color(1f, 1f, 1f, visibility);
             for (int i = page * 5; i < page * 5 + 5; i++)
             {
-                string name = local ? Settings.HiscoreNames[i] : PinballGame.ScoreShare.Names[i];
-                if (string.IsNullOrEmpty(name)) continue;
+                long score = local ? Settings.HiscoreScores[i] : PinballGame.ScoreShare.Scores[i];
+                if (score == 0) continue;
                 int y = 400 + (i % 5) * 48;
                 Text(sb, (i + 1) + ".", new Rectangle(555, y, 50, 32), 0f, color);
-                Text(sb, name, new Rectangle(610, y, 330, 32), 0f, color);
-                Text(sb, N(local ? Settings.HiscoreScores[i] : PinballGame.ScoreShare.Scores[i]), new Rectangle(950, y, 210, 32), 1f, color);
+                Text(sb, local ? Settings.HiscoreNames[i] : PinballGame.ScoreShare.Names[i], new Rectangle(610, y, 330, 32), 0f, color);
+                Text(sb, Number(score), new Rectangle(950, y, 210, 32), 1f, color);
             }
         }
 
-        // Draws text inside r, scaled to fit (at most twice), aligned 0 left .. 1 right, centred vertically
-        void Text(SpriteBatch sb, string text, Rectangle r, float align, Color color)
+        // Draws text inside the rectangle, scaled to fit (at most twice), aligned 0 left .. 1 right, centred vertically
+        void Text(SpriteBatch sb, string text, Rectangle rectangle, float align, Color color)
         {
             if (string.IsNullOrEmpty(text)) return;
             var size = font.MeasureString(text);
-            float scale = Math.Min(2f, Math.Min(r.Width / size.X, r.Height / size.Y));
-            var pos = new Vector2(r.X + (r.Width - size.X * scale) * align, r.Y + (r.Height - size.Y * scale) / 2f);
+            float scale = Math.Min(2f, Math.Min(rectangle.Width / size.X, rectangle.Height / size.Y));
+            var pos = new Vector2(rectangle.X + (rectangle.Width - size.X * scale) * align, rectangle.Y + (rectangle.Height - size.Y * scale) / 2f);
             sb.DrawString(font, text, pos, color, 0f, Vector2.Zero, scale, SpriteEffects.None, 0f);
         }
 
         // 12345678 -> "12 345 678"
-        static string N(long value)
+        static string Number(long value)
         {
             return value.ToString("#,0", CultureInfo.InvariantCulture).Replace(',', ' ');
         }
