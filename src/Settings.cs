@@ -373,9 +373,9 @@ namespace Pinball360
         protected void RenderDiskAccess(SpriteBatch sb)
         {
             if (PinballGame.FullHD)
-                sbl.Draw(loadingTexture, new Rectangle(1536, 844, 192, 192), Color.White);
+                sb.Draw(loadingTexture, new Rectangle(1536, 844, 192, 192), Color.White);
             else
-                sbl.Draw(loadingTexture, new Rectangle(1024, 520, 128, 128), Color.White);
+                sb.Draw(loadingTexture, new Rectangle(1024, 520, 128, 128), Color.White);
         }
 
         protected void RenderFade(SpriteBatch sb, float dt)

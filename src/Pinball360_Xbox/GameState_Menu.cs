@@ -390,7 +390,11 @@ namespace Pinball360
                         if (currentMenu == Menu.Options || currentMenu == Menu.Instructions)
                         {
                             if (currentMenu == Menu.Options)
+                            {
                                 Settings.Save(); // We save settings if the player has returned from the options screen to the main menu.
+                                for (var i = PlayerIndex.One; i <= PlayerIndex.Four; i++)
+                                    UpdateScoreShare(i, previousScoreShareState); // The back button is any pad's: sharing starts for the first that can share.
+                            }
 
                             DisappearTo(Menu.Main);
                             AudioService.PlaySound("MenuSelect");

@@ -37,7 +37,7 @@ namespace Pinball360
             effect.LightingEnabled = false;
             effect.VertexColorEnabled = true;
 
-            vertices = new VertexPositionColor[18];
+            vertices = new VertexPositionColor[48];
         }
 
         public override void DrawTransform(ref Transform xform)
@@ -52,8 +52,9 @@ namespace Pinball360
         {
             for (int i = 0; i < vertexCount; i++)
             {
+                int j = i % 2 == 1 ? (i + 1) / 2 : (vertexCount - i / 2) % vertexCount; // outline order to strip order: 0, 1, n-1, 2, n-2...
                 vertices[i] = new VertexPositionColor(
-                    new Vector3(v[i].X, v[i].Y, 0.0f),
+                    new Vector3(v[j].X, v[j].Y, 0.0f),
                     new Color(r, g, b));
             }
             foreach (EffectPass pass in effect.CurrentTechnique.Passes)
@@ -71,19 +72,19 @@ namespace Pinball360
         {
             vertices[0] = new VertexPositionColor(new Vector3(center.X, center.Y, 0.0f), new Color(r, g, b));
             int numSides = 16;
-            for (int i = 1; i <= numSides + 1; i++)
+            for (int i = 1; i < numSides * 3; i++) // a fan as a list: centre, side i, side i + 1
             {
-                float angle = (float)i / numSides;
+                float angle = (float)(i / 3 + i % 3 - 1) / numSides;
                 float xo = (float)(radius * Math.Cos(angle * Math.PI * 2));
                 float yo = (float)(radius * Math.Sin(angle * Math.PI * 2));
-                vertices[i] = new VertexPositionColor(
+                vertices[i] = i % 3 == 0 ? vertices[0] : new VertexPositionColor(
                        new Vector3(center.X + xo, center.Y + yo, 0.0f),
                        Color.SteelBlue);
             }
             foreach (EffectPass pass in effect.CurrentTechnique.Passes)
             {
                 pass.Apply();
-                dev.DrawUserPrimitives<VertexPositionColor>(PrimitiveType.TriangleStrip, vertices, 0, (int)16);
+                dev.DrawUserPrimitives<VertexPositionColor>(PrimitiveType.TriangleList, vertices, 0, numSides);
             }
         }
 

@@ -1,3 +1,5 @@
+using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using Xunit;
 
@@ -20,6 +22,25 @@ namespace Pinball360.Tests
                 game.Press(1, Buttons.A);
                 game.Run(1f);
                 Assert.IsType<GameState_Game>(game.State);
+            }
+        }
+
+        [Fact]
+        public void TheDiskAccessIconIsDrawnInTheBatchOfTheStatesRenderPass()
+        {
+            using (var game = new TestGame())
+            {
+                var target = new RenderTarget2D(game.GraphicsDevice, 1280, 720);
+                var sb = new SpriteBatch(game.GraphicsDevice);
+                game.GraphicsDevice.SetRenderTarget(target);
+                game.GraphicsDevice.Clear(Color.Black);
+                sb.Begin();
+                TestGame.Call(game.State, "RenderDiskAccess", sb);
+                sb.End();
+                game.GraphicsDevice.SetRenderTarget(null);
+                var pixels = new Color[128 * 128];
+                target.GetData(0, new Rectangle(1024, 520, 128, 128), pixels, 0, pixels.Length);
+                Assert.Contains(pixels, pixel => pixel != Color.Black);
             }
         }
     }

@@ -55,6 +55,9 @@ namespace Pinball360.Tests
         {
             using (var game = StartMenu())
             {
+                Guide.ShowSignIn(1, false);
+                game.Run(0.1f);
+                Assert.True(PinballGame.ScoreShare.IsRunning);
                 Select(game, 1);
                 Assert.Equal(Pinball360.Menu.Options, Menu(game, "currentMenu"));
 
@@ -69,10 +72,16 @@ namespace Pinball360.Tests
                 game.Render();
                 var effect = ((PostProcess)TestGame.Get(game, "postProcess")).Effect;
                 Assert.Equal(0.36f, effect.Parameters["CorrectionLevel"].GetValueSingle(), 3);
+                game.Press(1, Buttons.DPadDown);
+                game.Press(1, Buttons.DPadDown);
+                game.Run(0.3f);
+                game.Press(1, Buttons.DPadLeft);
+                Assert.False(Settings.ShareScores);
 
                 game.Press(1, Buttons.B);
                 game.Run(2f);
                 Assert.Equal(Pinball360.Menu.Main, Menu(game, "currentMenu"));
+                Assert.False(PinballGame.ScoreShare.IsRunning);
                 Settings.MusicVolume = 0;
                 Settings.ColorCorrection = 0;
                 Settings.Load();

@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.GamerServices;
+using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using Pinball360.Base;
 using Xunit;
@@ -107,6 +108,32 @@ namespace Pinball360.Tests
             }
         }
     
+        // The table's physics debug view draws a circle at world (16, 16) and a square around it at 1280/32 pixels a unit
+        [Fact]
+        public void ThePhysicsDebugViewFillsCirclesAndPolygons()
+        {
+            using (var game = new TestGame())
+            {
+                TestGame.Call(TestGame.Get(game, "states"), "ChangeTo", "Game");
+                var renderer = TestGame.Get(Table(game), "physicsRenderer");
+                renderer.GetType().GetProperty("ScrollPosition").SetValue(renderer, 0f);
+                var target = new RenderTarget2D(game.GraphicsDevice, 1280, 720);
+                var pixels = new Color[1280 * 720];
+                foreach (var args in new[] {
+                    new object[] { new Vector2(16f, 16f), 2f, Vector2.UnitX, 1f, 1f, 1f },
+                    new object[] { new[] { new Vector2(14f, 14f), new Vector2(18f, 14f), new Vector2(18f, 18f), new Vector2(14f, 18f) }, 4, 1f, 1f, 1f } })
+                {
+                    game.GraphicsDevice.SetRenderTarget(target);
+                    game.GraphicsDevice.Clear(Color.Black);
+                    TestGame.Call(renderer, args.Length == 6 ? "DrawSolidCircle" : "DrawSolidPolygon", args);
+                    game.GraphicsDevice.SetRenderTarget(null);
+                    target.GetData(pixels);
+                    foreach (var point in new[] { new Point(640, 360), new Point(580, 350), new Point(690, 390), new Point(660, 310) })
+                        Assert.NotEqual(Color.Black, pixels[point.Y * 1280 + point.X]);
+                }
+            }
+        }
+
         [Fact]
         public void QuitDialogBReturnsAEndsToTheInviteXGoesToTheMenu()
         {
@@ -176,18 +203,18 @@ namespace Pinball360.Tests
                 Drain(game);
                 game.Run(3f);
 
-                // Player one types a name over the default; player two backs out and keeps the player's name
+                // Player one types a name over the default, kept without its punctuation; player two backs out and keeps the player's name
                 Assert.True(Guide.IsVisible);
-                game.Type("\b\b\b\b\b\b\b\bMarlowe\r");
+                game.Type("\b\b\b\b\b\b\b\bMarlowe, P.I.\r");
                 Assert.True(Guide.IsVisible);
                 game.Type("Vivian\x1b");
                 Assert.False(Guide.IsVisible);
                 Assert.Equal(PinballTableState.StateInvite, Get<PinballTableState>(table, "state"));
-                Assert.Equal("Marlowe", Settings.HiscoreNames[4]);
+                Assert.Equal("Marlowe PI", Settings.HiscoreNames[4]);
                 Assert.Equal(3503000, Settings.HiscoreScores[4]);
                 Assert.Equal("PLAYER 2", Settings.HiscoreNames[6]);
                 var display = Get<ScoreDisplay>(table, "scoreDisplay");
-                Assert.Equal("Marlowe", display.Player1Name);
+                Assert.Equal("Marlowe, P.I.", display.Player1Name);
                 Assert.Equal(4, display.Player1FinalPlacement);
                 Assert.Equal(6, display.Player2FinalPlacement);
             }

@@ -673,11 +673,11 @@ namespace Pinball360.Base
         {
             for (int i = 0; i < name.Length; ++i)
             {
-                if ((name[i] <= 'A' || name[i] >= 'Z') &&
-                    (name[i] <= 'a' || name[i] >= 'z') &&
-                    (name[i] <= '0' || name[i] >= '9'))
+                if ((name[i] < 'A' || name[i] > 'Z') &&
+                    (name[i] < 'a' || name[i] > 'z') &&
+                    (name[i] < '0' || name[i] > '9') && name[i] != ' ')
                 {
-                    name.Remove(i);
+                    name = name.Remove(i--, 1);
                 }
             }
             if (name.Length > 15) name = name.Substring(0, 15);
