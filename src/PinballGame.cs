@@ -9,7 +9,7 @@ using Microsoft.Xna.Framework.Media;
 using Pinball360;
 using FarseerPhysics;
 using FarseerPhysics.Dynamics;
-using DalriNo;
+using SpynDoctor;
 using Pinball360.ScoreSharing;
 namespace Pinball360
 {

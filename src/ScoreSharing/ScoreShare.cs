@@ -3,7 +3,7 @@ using System.Diagnostics;
 using System.IO;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.GamerServices;
-using DalriNo;
+using SpynDoctor;
 using Storage = System.IO.IsolatedStorage;
 
 namespace Pinball360.ScoreSharing

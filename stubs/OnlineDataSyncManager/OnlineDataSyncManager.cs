@@ -1,9 +1,9 @@
-// Stand-in for DalriNo's OnlineDataSyncManager, a third-party library that exchanged score tables between consoles
-// over Xbox LIVE: not served anywhere, and a game's network service. With no other console to reach, it only keeps
-// its running state and calls the after-stop delegate when it stops.
+// Stand-in for Spyn Doctor Games' OnlineDataSyncManager (namespace SpynDoctor), a third-party component that
+// exchanged score tables between consoles over Xbox LIVE: not served anywhere, and a game's network service. With no
+// other console to reach, it only keeps its running state and calls the after-stop delegate when it stops.
 using Microsoft.Xna.Framework;
 
-namespace DalriNo
+namespace SpynDoctor
 {
     public delegate void AfterStopDelegate();
 
@@ -11,7 +11,7 @@ namespace DalriNo
     {
         public bool IsRunning { get; private set; }
 
-        public OnlineDataSyncManager(int titleId, Game game) : base(game)
+        public OnlineDataSyncManager(int version, Game game) : base(game)
         {
         }
 
