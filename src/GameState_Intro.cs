@@ -16,9 +16,9 @@ namespace Pinball360
         Texture2D backgroundTexture;
         Texture2D eyesTexture;
 
-        private float d;
+        private float scroll;
 
-        private float t;
+        private float time;
 
         private Action toMenuAction;
 
@@ -30,8 +30,8 @@ namespace Pinball360
             backgroundTexture = content.Load<Texture2D>("Background");
             eyesTexture = content.Load<Texture2D>("Eyes");
 
-            d = 25.0f;
-            t = 0.0f;
+            scroll = 25.0f;
+            time = 0.0f;
 
             Fade(FadeState.In, Color.Black, 0.7f, null);
 
@@ -49,23 +49,23 @@ namespace Pinball360
 
             if (PinballGame.FullHD)
             {
-                d += dt * 32;
-                while (d >= 128.0f)
-                    d -= 128.0f;
+                scroll += dt * 32;
+                while (scroll >= 128.0f)
+                    scroll -= 128.0f;
             }
             else
             {
-                d += dt * 21.3f;
-                while (d >= 85.3333f)
-                    d -= 85.3333f;
+                scroll += dt * 21.3f;
+                while (scroll >= 85.3333f)
+                    scroll -= 85.3333f;
             }
 
-            if (t >= 0)
+            if (time >= 0)
             {
-                t += dt;
-                if (t > 5.0f)
+                time += dt;
+                if (time > 5.0f)
                 {
-                    t = -1.0f;
+                    time = -1.0f;
                     Fade(FadeState.Out, Color.Black, 0.7f, toMenuAction);
                 }
             }
@@ -78,25 +78,25 @@ namespace Pinball360
             if (PinballGame.FullHD)
             {
                 sb.Begin(SpriteSortMode.Immediate, BlendState.NonPremultiplied, SamplerState.PointWrap, DepthStencilState.None, RasterizerState.CullNone);
-                sb.Draw(backgroundTexture, new Rectangle((int)d - 128, (int)d - 128, 2048, 1208), new Rectangle(0, 0, 32, 19), Color.White);
+                sb.Draw(backgroundTexture, new Rectangle((int)scroll - 128, (int)scroll - 128, 2048, 1208), new Rectangle(0, 0, 32, 19), Color.White);
                 sb.Draw(welsatiaTexture, new Vector2(660, 352), Color.White);
-                if (d >= 100.0f && d < 101.0f)
-                    sb.Draw(eyesTexture, new Vector2(960, 405), new Color(1.0f, 1.0f, 1.0f, d - 100.0f));
-                else if (d >= 101.0f && d < 102.0f)
+                if (scroll >= 100.0f && scroll < 101.0f)
+                    sb.Draw(eyesTexture, new Vector2(960, 405), new Color(1.0f, 1.0f, 1.0f, scroll - 100.0f));
+                else if (scroll >= 101.0f && scroll < 102.0f)
                     sb.Draw(eyesTexture, new Vector2(960, 405), new Color(1.0f, 1.0f, 1.0f, 1.0f));
-                else if (d >= 102.0f && d < 103.0f)
-                    sb.Draw(eyesTexture, new Vector2(960, 405), new Color(1.0f, 1.0f, 1.0f, 1.0f - (d - 102.0f)));
-                if (d >= 105.0f && d < 106.0f)
-                    sb.Draw(eyesTexture, new Vector2(960, 405), new Color(1.0f, 1.0f, 1.0f, d - 105.0f));
-                else if (d >= 106.0f && d < 107.0f)
+                else if (scroll >= 102.0f && scroll < 103.0f)
+                    sb.Draw(eyesTexture, new Vector2(960, 405), new Color(1.0f, 1.0f, 1.0f, 1.0f - (scroll - 102.0f)));
+                if (scroll >= 105.0f && scroll < 106.0f)
+                    sb.Draw(eyesTexture, new Vector2(960, 405), new Color(1.0f, 1.0f, 1.0f, scroll - 105.0f));
+                else if (scroll >= 106.0f && scroll < 107.0f)
                     sb.Draw(eyesTexture, new Vector2(960, 405), new Color(1.0f, 1.0f, 1.0f, 1.0f));
-                else if (d >= 107.0f && d < 108.0f)
-                    sb.Draw(eyesTexture, new Vector2(960, 405), new Color(1.0f, 1.0f, 1.0f, 1.0f - (d - 107.0f)));
+                else if (scroll >= 107.0f && scroll < 108.0f)
+                    sb.Draw(eyesTexture, new Vector2(960, 405), new Color(1.0f, 1.0f, 1.0f, 1.0f - (scroll - 107.0f)));
             }
             else
             {
                 sb.Begin(SpriteSortMode.Immediate, BlendState.NonPremultiplied, SamplerState.PointWrap, DepthStencilState.None, RasterizerState.CullNone);
-                sb.Draw(backgroundTexture, new Rectangle((int)d - 85, (int)d - 85, 1365, 805), new Rectangle(0, 0, 32, 19), Color.White);
+                sb.Draw(backgroundTexture, new Rectangle((int)scroll - 85, (int)scroll - 85, 1365, 805), new Rectangle(0, 0, 32, 19), Color.White);
 
                 sb.End();
 
@@ -104,7 +104,7 @@ namespace Pinball360
                 sb.Draw(welsatiaTexture, new Rectangle(440, 234, (int)(welsatiaTexture.Width * 0.6666666666666666), (int)(welsatiaTexture.Height * 0.6666666666666666)), Color.White);
                 int w = (int)(eyesTexture.Width * 0.6666666666666666);
                 int h = (int)(eyesTexture.Height * 0.6666666666666666);
-                float f = d * 3.0f / 2.0f;
+                float f = scroll * 3.0f / 2.0f;
                 if (f >= 100.0f && f < 101.0f)
                     sb.Draw(eyesTexture, new Rectangle(640, 270, w, h), new Color(1.0f, 1.0f, 1.0f, f - 100.0f));
                 else if (f >= 101.0f && f < 102.0f)

@@ -30,7 +30,7 @@ namespace Pinball360
 
         #region Parameters
 
-        float d;
+        float scroll;
         float t;
         SpriteFont font;
 
@@ -605,8 +605,8 @@ namespace Pinball360
                 hiscoreVisibility = currentMenu == Menu.Main ? 1f : 0f;
             }
 
-            d += dt * 32f;
-            while (d >= 128) d -= 128;
+            scroll += dt * 32f;
+            while (scroll >= 128) scroll -= 128;
 
             return true;
         }
@@ -727,7 +727,7 @@ namespace Pinball360
             sb.End();
         }
 
-        int O(int index)
+        int SelectionShift(int index)
         {
             return index == selection ? (int)(selectionOffset * 30) : 0;
         }
@@ -749,40 +749,40 @@ namespace Pinball360
             int i = 0;
 
             sb.Draw(menuTexture,
-                new Rectangle((int)((x[i] + O(i)) * factor), (int)((y + i * space) * factor), (int)(factor * src[0].Width), (int)(factor * src[0].Height)), src[0],
+                new Rectangle((int)((x[i] + SelectionShift(i)) * factor), (int)((y + i * space) * factor), (int)(factor * src[0].Width), (int)(factor * src[0].Height)), src[0],
                 selection == i ? active : gray);
             i++;
             sb.Draw(menuTexture,
-                new Rectangle((int)((x[i] + O(i)) * factor), (int)((y + i * space) * factor), (int)(factor * src[1].Width), (int)(factor * src[1].Height)), src[1],
+                new Rectangle((int)((x[i] + SelectionShift(i)) * factor), (int)((y + i * space) * factor), (int)(factor * src[1].Width), (int)(factor * src[1].Height)), src[1],
                 selection == i ? active : gray);
             i++;
             sb.Draw(menuTexture,
-                new Rectangle((int)((x[i] + O(i)) * factor), (int)((y + i * space) * factor), (int)(factor * src[2].Width), (int)(factor * src[2].Height)), src[2],
+                new Rectangle((int)((x[i] + SelectionShift(i)) * factor), (int)((y + i * space) * factor), (int)(factor * src[2].Width), (int)(factor * src[2].Height)), src[2],
                 selection == i ? active : gray);
             i++;
 
             if (allControllersConnected == false)
             {
                 sb.Draw(menuTexture,
-                    new Rectangle((int)((x[i] + O(i)) * factor), (int)((y + i * space) * factor), (int)(factor * src[3].Width), (int)(factor * src[3].Height)), src[3],
+                    new Rectangle((int)((x[i] + SelectionShift(i)) * factor), (int)((y + i * space) * factor), (int)(factor * src[3].Width), (int)(factor * src[3].Height)), src[3],
                     selection == i ? active : gray);
                 i++;
             }
             if (Guide.IsTrialMode == true)
             {
                 sb.Draw(menuTexture,
-                    new Rectangle((int)((x[i] + O(i)) * factor), (int)((y + i * space) * factor), (int)(factor * src[4].Width), (int)(factor * src[4].Height)), src[4],
+                    new Rectangle((int)((x[i] + SelectionShift(i)) * factor), (int)((y + i * space) * factor), (int)(factor * src[4].Width), (int)(factor * src[4].Height)), src[4],
                     selection == i ? active : gray);
                 i++;
             }
 
             sb.Draw(menuTexture,
-                new Rectangle((int)((x[i] + O(i)) * factor), (int)((y + i * space) * factor), (int)(factor * src[5].Width), (int)(factor * src[5].Height)), src[5],
+                new Rectangle((int)((x[i] + SelectionShift(i)) * factor), (int)((y + i * space) * factor), (int)(factor * src[5].Width), (int)(factor * src[5].Height)), src[5],
                 selection == i ? active : gray);
             i++;
 
             sb.Draw(ballTexture,
-                new Rectangle((int)((x[selection] + O(selection) - 80) * factor), (int)(factor * (y + 2 + selection * space)), (int)(factor * 50), (int)(factor * 50)),
+                new Rectangle((int)((x[selection] + SelectionShift(selection) - 80) * factor), (int)(factor * (y + 2 + selection * space)), (int)(factor * 50), (int)(factor * 50)),
                 Color.White);
         }
 
@@ -799,23 +799,23 @@ namespace Pinball360
             int i = 0;
 
             sb.Draw(menuTexture,
-                new Rectangle((int)((x[i] + O(i)) * factor), (int)(y * factor), (int)(factor * src[18].Width), (int)(factor * src[18].Height)), src[18],
+                new Rectangle((int)((x[i] + SelectionShift(i)) * factor), (int)(y * factor), (int)(factor * src[18].Width), (int)(factor * src[18].Height)), src[18],
                 selection == i ? active : gray);
             i++;
             sb.Draw(menuTexture,
-                new Rectangle((int)((x[i] + O(i)) * factor), (int)((y + space) * factor), (int)(factor * src[19].Width), (int)(factor * src[19].Height)), src[19],
+                new Rectangle((int)((x[i] + SelectionShift(i)) * factor), (int)((y + space) * factor), (int)(factor * src[19].Width), (int)(factor * src[19].Height)), src[19],
                 selection == i ? active : gray);
             i++;
             sb.Draw(menuTexture,
-                new Rectangle((int)((x[i] + O(i)) * factor), (int)((y + space * 2) * factor), (int)(factor * src[20].Width), (int)(factor * src[20].Height)), src[20],
+                new Rectangle((int)((x[i] + SelectionShift(i)) * factor), (int)((y + space * 2) * factor), (int)(factor * src[20].Width), (int)(factor * src[20].Height)), src[20],
                 selection == i ? active : gray);
             i++;
             sb.Draw(menuTexture,
-                new Rectangle((int)((x[i] + O(i)) * factor), (int)((y + space * 3) * factor), (int)(factor * src[10].Width), (int)(factor * src[10].Height)), src[10],
+                new Rectangle((int)((x[i] + SelectionShift(i)) * factor), (int)((y + space * 3) * factor), (int)(factor * src[10].Width), (int)(factor * src[10].Height)), src[10],
                 selection == i ? active : gray);
             i++;
             sb.Draw(ballTexture,
-                new Rectangle((int)((x[selection] + O(selection) - 80) * factor), (int)(factor * (y + 2 + selection * space)), (int)(factor * 50), (int)(factor * 50)),
+                new Rectangle((int)((x[selection] + SelectionShift(selection) - 80) * factor), (int)(factor * (y + 2 + selection * space)), (int)(factor * 50), (int)(factor * 50)),
                 Color.White);
         }
 
@@ -832,28 +832,28 @@ namespace Pinball360
             int i = 0;
 
             sb.Draw(menuTexture,
-                new Rectangle((int)((x[i] + O(i)) * factor), (int)((y - 6) * factor), (int)(factor * src[6].Width), (int)(factor * src[6].Height)), src[6],
+                new Rectangle((int)((x[i] + SelectionShift(i)) * factor), (int)((y - 6) * factor), (int)(factor * src[6].Width), (int)(factor * src[6].Height)), src[6],
                 selection == i ? active : gray);
             i++;
             sb.Draw(menuTexture,
-                new Rectangle((int)((x[i] + O(i)) * factor), (int)((y + space) * factor), (int)(factor * src[7].Width), (int)(factor * src[7].Height)), src[7],
+                new Rectangle((int)((x[i] + SelectionShift(i)) * factor), (int)((y + space) * factor), (int)(factor * src[7].Width), (int)(factor * src[7].Height)), src[7],
                 selection == i ? active : gray);
             i++;
             sb.Draw(menuTexture,
-                new Rectangle((int)((x[i] + O(i)) * factor), (int)((y + space * 2) * factor), (int)(factor * src[8].Width), (int)(factor * src[8].Height)), src[8],
+                new Rectangle((int)((x[i] + SelectionShift(i)) * factor), (int)((y + space * 2) * factor), (int)(factor * src[8].Width), (int)(factor * src[8].Height)), src[8],
                 selection == i ? active : gray);
             i++;
             sb.Draw(menuTexture,
-                new Rectangle((int)((x[i] + O(i)) * factor), (int)((y + space * 3) * factor), (int)(factor * src[9].Width), (int)(factor * src[9].Height)), src[9],
+                new Rectangle((int)((x[i] + SelectionShift(i)) * factor), (int)((y + space * 3) * factor), (int)(factor * src[9].Width), (int)(factor * src[9].Height)), src[9],
                 selection == i ? active : gray);
             i++;
             sb.Draw(menuTexture,
-                new Rectangle((int)((x[i] + O(i)) * factor), (int)((y + space * 4) * factor), (int)(factor * src[21].Width), (int)(factor * src[21].Height)), src[21],
+                new Rectangle((int)((x[i] + SelectionShift(i)) * factor), (int)((y + space * 4) * factor), (int)(factor * src[21].Width), (int)(factor * src[21].Height)), src[21],
                 selection == i ? active : gray);
             i++;
 
             sb.Draw(menuTexture,
-                new Rectangle((int)((x[i] + O(i)) * factor), (int)((y + space * 5) * factor), (int)(factor * src[10].Width), (int)(factor * src[10].Height)), src[10],
+                new Rectangle((int)((x[i] + SelectionShift(i)) * factor), (int)((y + space * 5) * factor), (int)(factor * src[10].Width), (int)(factor * src[10].Height)), src[10],
                 selection == i ? active : gray);
             i++;
 
@@ -868,28 +868,28 @@ namespace Pinball360
             i = 0;
 
             sb.Draw(menuTexture,
-                new Rectangle((int)((x[i] + 800 + O(i)) * factor), (int)(y * factor), (int)(factor * src[v1].Width), (int)(factor * src[v1].Height)), src[v1],
+                new Rectangle((int)((x[i] + 800 + SelectionShift(i)) * factor), (int)(y * factor), (int)(factor * src[v1].Width), (int)(factor * src[v1].Height)), src[v1],
                 selection == i ? active : gray);
             i++;
             sb.Draw(menuTexture,
-                new Rectangle((int)((x[i] + 800 + O(i)) * factor), (int)((y + space) * factor), (int)(factor * src[v2].Width), (int)(factor * src[v2].Height)), src[v2],
+                new Rectangle((int)((x[i] + 800 + SelectionShift(i)) * factor), (int)((y + space) * factor), (int)(factor * src[v2].Width), (int)(factor * src[v2].Height)), src[v2],
                 selection == i ? active : gray);
             i++;
             sb.Draw(menuTexture,
-                new Rectangle((int)((x[i] + 800 + O(i)) * factor), (int)((y + space * 2) * factor), (int)(factor * src[v3].Width), (int)(factor * src[v3].Height)), src[v3],
+                new Rectangle((int)((x[i] + 800 + SelectionShift(i)) * factor), (int)((y + space * 2) * factor), (int)(factor * src[v3].Width), (int)(factor * src[v3].Height)), src[v3],
                 selection == i ? active : gray);
             i++;
             sb.Draw(menuTexture,
-                new Rectangle((int)((x[i] + 800 + O(i)) * factor), (int)((y + space * 3) * factor), (int)(factor * src[v4].Width), (int)(factor * src[v4].Height)), src[v4],
+                new Rectangle((int)((x[i] + 800 + SelectionShift(i)) * factor), (int)((y + space * 3) * factor), (int)(factor * src[v4].Width), (int)(factor * src[v4].Height)), src[v4],
                 selection == i ? active : gray);
             i++;
             sb.Draw(menuTexture,
-                new Rectangle((int)((x[i] + 800 + O(i)) * factor), (int)((y + space * 4) * factor), (int)(factor * src[v5].Width), (int)(factor * src[v5].Height)), src[v5],
+                new Rectangle((int)((x[i] + 800 + SelectionShift(i)) * factor), (int)((y + space * 4) * factor), (int)(factor * src[v5].Width), (int)(factor * src[v5].Height)), src[v5],
                 selection == i ? active : gray);
             i++;
 
             sb.Draw(ballTexture,
-                new Rectangle((int)((x[selection] + O(selection) - 80) * factor), (int)(factor * (y + 2 + selection * space)), (int)(factor * 50), (int)(factor * 50)),
+                new Rectangle((int)((x[selection] + SelectionShift(selection) - 80) * factor), (int)(factor * (y + 2 + selection * space)), (int)(factor * 50), (int)(factor * 50)),
                 Color.White);
         }
 

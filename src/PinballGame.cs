@@ -109,8 +109,8 @@ namespace Pinball360
 
         }
 
-        double timing;
-        int tc;
+        double averageFrameTime;
+        int frameCount;
         private void UpdateScoreShare()
         {
             if (startScoreShare && Settings.ShareScores)
@@ -159,8 +159,8 @@ namespace Pinball360
         protected override void Update(GameTime gameTime)
         {
             
-            timing = (timing * tc + gameTime.ElapsedGameTime.TotalMilliseconds) / (tc + 1);
-            tc++;
+            averageFrameTime = (averageFrameTime * frameCount + gameTime.ElapsedGameTime.TotalMilliseconds) / (frameCount + 1);
+            frameCount++;
             
             UpdateScoreShare();
 

@@ -301,14 +301,14 @@ namespace Pinball360
         private Texture2D whiteTexture;
         private Texture2D loadingTexture;
 
-        private SpriteBatch sbl;
+        private SpriteBatch loadingBatch;
 
         public TimerManager Timers { get; set; }
         public GameStateManager GameStateManager { get; set; }
 
         private Color fadeColor;
         private float fadeTime;
-        private float fadeTimer;
+        private float fadeDuration;
         private Action fadeAction;
         private FadeState fadeState;
 
@@ -321,7 +321,7 @@ namespace Pinball360
         {
             whiteTexture = content.Load<Texture2D>("White");
             loadingTexture = content.Load<Texture2D>("Loading");
-            sbl = new SpriteBatch(dev);
+            loadingBatch = new SpriteBatch(dev);
             this.dev = dev;
         }
         public virtual bool Update(float dt)
@@ -330,7 +330,7 @@ namespace Pinball360
                 return true;
 
             fadeTime += dt;
-            if (fadeTime >= fadeTimer)
+            if (fadeTime >= fadeDuration)
             {
                 fadeState = FadeState.None;
                 if (fadeAction != null)
@@ -361,12 +361,12 @@ namespace Pinball360
             sw = new Stopwatch();
             sw.Start();
             dev.Clear(Color.Black);
-            sbl.Begin();
+            loadingBatch.Begin();
             if (PinballGame.FullHD)
-                sbl.Draw(loadingTexture, new Rectangle(1536, 844, 192, 192), Color.White);
+                loadingBatch.Draw(loadingTexture, new Rectangle(1536, 844, 192, 192), Color.White);
             else
-                sbl.Draw(loadingTexture, new Rectangle(1024, 520, 128, 128), Color.White);
-            sbl.End();
+                loadingBatch.Draw(loadingTexture, new Rectangle(1024, 520, 128, 128), Color.White);
+            loadingBatch.End();
             dev.Present();
         }
 
@@ -383,7 +383,7 @@ namespace Pinball360
             if (fadeState == FadeState.None)
                 return;
 
-            float f = (fadeTime < 0 ? 0 : fadeTime) / fadeTimer;
+            float f = (fadeTime < 0 ? 0 : fadeTime) / fadeDuration;
 
             if (fadeState == FadeState.In || fadeState == FadeState.Out)
             {
@@ -407,7 +407,7 @@ namespace Pinball360
             fadeState = state;
             fadeColor = color;
             fadeTime = -0.02f;
-            fadeTimer = time;
+            fadeDuration = time;
             fadeAction = action;
         }
     }

@@ -181,7 +181,7 @@ namespace Pinball360.Base
         }
 
         KeyboardState pks, ks;
-        private bool IP(Keys key) { return ks.IsKeyDown(key) && !pks.IsKeyDown(key); }
+        private bool IsKeyPressed(Keys key) { return ks.IsKeyDown(key) && !pks.IsKeyDown(key); }
 
         protected abstract int PlungerSensor { get; }
         protected abstract int HandleLayerTransitions(int sensorId, int currentLayer);
@@ -822,12 +822,12 @@ namespace Pinball360.Base
         {
             spriteBatch.Begin();
 
-            bool mpbehind = true;
-            if (pinball.Layer == 2) mpbehind = false;
-            if (pinball.Layer == 1 && pinball.Position.X >= 8 && pinball.Position.X <= 26 && pinball.Position.Y <= 12) mpbehind = false;
-            if (pinball.Layer == 1 && pinball.Position.X <= 28 && pinball.Position.Y > 12) mpbehind = false;
-            if (pinball.Layer == 0 && pinball.Position.X >= 26.5f && pinball.Position.X <= 29.8125f && pinball.Position.Y >= 13.53125f && pinball.Position.Y <= 20.15625f) mpbehind = false;
-            if (pinball.Layer != 1 && pinball.Position.X >= 20.5f && pinball.Position.X <= 27.5f && pinball.Layer != 4 && pinball.Position.Y >= 5.90625f && pinball.Position.Y <= 11.34375f) mpbehind = false;
+            bool pinballBehind = true;
+            if (pinball.Layer == 2) pinballBehind = false;
+            if (pinball.Layer == 1 && pinball.Position.X >= 8 && pinball.Position.X <= 26 && pinball.Position.Y <= 12) pinballBehind = false;
+            if (pinball.Layer == 1 && pinball.Position.X <= 28 && pinball.Position.Y > 12) pinballBehind = false;
+            if (pinball.Layer == 0 && pinball.Position.X >= 26.5f && pinball.Position.X <= 29.8125f && pinball.Position.Y >= 13.53125f && pinball.Position.Y <= 20.15625f) pinballBehind = false;
+            if (pinball.Layer != 1 && pinball.Position.X >= 20.5f && pinball.Position.X <= 27.5f && pinball.Layer != 4 && pinball.Position.Y >= 5.90625f && pinball.Position.Y <= 11.34375f) pinballBehind = false;
 
             var globalLight = new Color(255, 255, 255, 10);
             spriteBatch.Draw(backgroundTexture, new Rectangle((dev.Viewport.Width - TableWidth) / 2, 0, TableWidth, dev.Viewport.Height), sourceRenderRectangle, globalLight);
@@ -843,7 +843,7 @@ namespace Pinball360.Base
             pinballVector = ProjectVector(pinball.Position);
             pinballSourceRect = new Rectangle(0, 1613, 40, 40);
             pinballDestRect = new Rectangle((dev.Viewport.Width - TableWidth) / 2 + (int)(pinballVector.X - 23f), (int)(pinballVector.Y - 23f), 46, 46);
-            if (mpbehind)
+            if (pinballBehind)
             {
                 spriteBatch.Draw(backgroundTexture, pinballDestRect, pinballSourceRect, globalLight);
                 spriteBatch.Draw(foregroundTexture, new Rectangle((dev.Viewport.Width - TableWidth) / 2, 0, TableWidth, dev.Viewport.Height), sourceRenderRectangle, globalLight);
@@ -862,9 +862,9 @@ namespace Pinball360.Base
                 spriteBatch.Draw(backgroundTexture, flipperDestRect, flipperSourceRect, globalLight, -f.Rotation, new Vector2(172, 172), f.IsLeft ? SpriteEffects.None : SpriteEffects.FlipHorizontally, 0f);
             }
             plungerVector = ProjectVector(plunger.Position);
-            int pofs = (int)((1f - plunger.Retraction) * 68f);
-            int ph = 71 - pofs;
-            plungerDestRect = new Rectangle((dev.Viewport.Width - TableWidth) / 2 + (int)plungerVector.X, (int)plungerVector.Y + pofs, 32, ph);
+            int plungerOffset = (int)((1f - plunger.Retraction) * 68f);
+            int ph = 71 - plungerOffset;
+            plungerDestRect = new Rectangle((dev.Viewport.Width - TableWidth) / 2 + (int)plungerVector.X, (int)plungerVector.Y + plungerOffset, 32, ph);
             spriteBatch.Draw(plungerTexture, plungerDestRect, globalLight);
 
             scoreDisplay.Render(spriteBatch, state == PinballTableState.StateQuit);
@@ -898,11 +898,11 @@ namespace Pinball360.Base
         private PointState[] state1 = new PointState[2], state2 = new PointState[2];
         public void BeginContact(Contact contact)
         {
-            Fixture pa = contact.FixtureA.UserData.GetType() == typeof(ShapeInfo) ? contact.FixtureA : contact.FixtureB;
-            var info = pa.UserData as ShapeInfo;
+            Fixture fixture = contact.FixtureA.UserData.GetType() == typeof(ShapeInfo) ? contact.FixtureA : contact.FixtureB;
+            var info = fixture.UserData as ShapeInfo;
             if (info != null)
             {
-                if (pa.IsSensor)
+                if (fixture.IsSensor)
                 {
                     pinball.Layer = HandleLayerTransitions(info.Id, pinball.Layer);
                 }
@@ -917,7 +917,7 @@ namespace Pinball360.Base
 
         public void EndContact(Contact contact)
         {
-            Fixture pa = contact.FixtureA.UserData.GetType() == typeof(ShapeInfo) ? contact.FixtureA : contact.FixtureB;
+            Fixture fixture = contact.FixtureA.UserData.GetType() == typeof(ShapeInfo) ? contact.FixtureA : contact.FixtureB;
         }
 
         protected void Light(int id, int x, int y, int w, int h, TableLightOscillator oscillator, float flickerPeriod)

@@ -19,16 +19,16 @@ namespace Pinball360.Base
 
     public class TableLight
     {
-        private TableLightState s;
+        private TableLightState state;
 
         public int Id { get; set; }
 
         public TableLightState State
         {
-            get { return s; }
+            get { return state; }
             set
             {
-                s = value;
+                state = value;
             }
         }
         public float FlickerPeriod { get; set; }
@@ -55,7 +55,7 @@ namespace Pinball360.Base
         {
             this.Correction = rhs.Correction;
             this.Id = rhs.Id;
-            this.s = rhs.State;
+            this.state = rhs.State;
             this.FlickerPeriod = rhs.FlickerPeriod;
             this.Intensity = rhs.Intensity;
             this.Oscillator = rhs.Oscillator;

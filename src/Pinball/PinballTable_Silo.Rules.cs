@@ -188,13 +188,13 @@ namespace Pinball
         {
             if (!extraBall)
             {
-                int local_extraBallCount = 0;
-                if (rightRightComboCompleted) local_extraBallCount++;
-                if (rightLeftComboCompleted) local_extraBallCount++;
-                if (leftSubwayComboCompleted) local_extraBallCount++;
-                if (leftSidelaneComboCompleted) local_extraBallCount++;
+                int completedCombos = 0;
+                if (rightRightComboCompleted) completedCombos++;
+                if (rightLeftComboCompleted) completedCombos++;
+                if (leftSubwayComboCompleted) completedCombos++;
+                if (leftSidelaneComboCompleted) completedCombos++;
 
-                if (local_extraBallCount >= 3)
+                if (completedCombos >= 3)
                 {
                     scoreDisplay.ShowMessage("EXTRA BALL IS LIT", 3, 0.08f);
                     lights[LightHoleD].Set(TableLightState.Flicker, 0.15f);

@@ -456,7 +456,7 @@ namespace Pinball
             sb.Draw(bounceBoxTexture, new Rectangle((int)(pos2.X), (int)(pos2.Y) + nudgeOffset, (int)(154 * scaleFix), (int)(306 * scaleFix)), new Rectangle(154, 0, 154, 306), new Color(1f, 1f, 1f, bounceBoxLights[1]));
         }
 
-        private int tt(float x)
+        private int TwoThirds(float x)
         {
             return (int)(x * 2f / 3f);
         }
@@ -493,9 +493,9 @@ namespace Pinball
             pos3 += new Vector2(offsetX, offsetY + nudgeOffset);
             switch (element)
             {
-                case 0: sb.Draw(foregroundElementsTexture, pos1, new Rectangle(0, tt(605), tt(237), tt(222)), new Color(1f, 1f, 1f, 1f), 0f, Vector2.Zero, new Vector2(scaleFix, scaleFix), SpriteEffects.None, 0f); break;
-                case 1: sb.Draw(foregroundElementsTexture, pos2, new Rectangle(tt(756), 0, tt(400), tt(839)), new Color(1f, 1f, 1f, 1f), 0f, Vector2.Zero, new Vector2(scaleFix, scaleFix), SpriteEffects.None, 0f); break;
-                case 2: sb.Draw(foregroundElementsTexture, pos3, new Rectangle(0, 0, tt(755), tt(604)), new Color(1f, 1f, 1f, 1f), 0f, Vector2.Zero, new Vector2(scaleFix, scaleFix), SpriteEffects.None, 0f); break;
+                case 0: sb.Draw(foregroundElementsTexture, pos1, new Rectangle(0, TwoThirds(605), TwoThirds(237), TwoThirds(222)), new Color(1f, 1f, 1f, 1f), 0f, Vector2.Zero, new Vector2(scaleFix, scaleFix), SpriteEffects.None, 0f); break;
+                case 1: sb.Draw(foregroundElementsTexture, pos2, new Rectangle(TwoThirds(756), 0, TwoThirds(400), TwoThirds(839)), new Color(1f, 1f, 1f, 1f), 0f, Vector2.Zero, new Vector2(scaleFix, scaleFix), SpriteEffects.None, 0f); break;
+                case 2: sb.Draw(foregroundElementsTexture, pos3, new Rectangle(0, 0, TwoThirds(755), TwoThirds(604)), new Color(1f, 1f, 1f, 1f), 0f, Vector2.Zero, new Vector2(scaleFix, scaleFix), SpriteEffects.None, 0f); break;
             }
         }
         private void DrawLights(SpriteBatch sb, int nudgeOffset, bool firstPass)

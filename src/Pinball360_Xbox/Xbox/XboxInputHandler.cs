@@ -12,12 +12,12 @@ namespace Pinball360_Xbox.Xbox
         GamePadState[] gamePadState;
         GamePadState[] previousGamePadState;
 
-        float t;
+        float vibrationTimeLeft;
         float vibrationFreq;
         float vibrationTime;
         public void Vibrate(float freq, float time)
         {
-            t = time;
+            vibrationTimeLeft = time;
             vibrationFreq = freq;
             vibrationTime = time;
             GamePad.SetVibration(PlayerIndex, freq, freq);
@@ -168,12 +168,12 @@ namespace Pinball360_Xbox.Xbox
 
         public void Update(float dt)
         {
-            if (t > 0)
+            if (vibrationTimeLeft > 0)
             {
-                t -= dt;
-                if (t < 0)
-                    t = 0;
-                float f = vibrationFreq * (t / vibrationTime);
+                vibrationTimeLeft -= dt;
+                if (vibrationTimeLeft < 0)
+                    vibrationTimeLeft = 0;
+                float f = vibrationFreq * (vibrationTimeLeft / vibrationTime);
                 GamePad.SetVibration(PlayerIndex, f, f);
             }
 
