@@ -16,7 +16,6 @@ namespace Pinball360
     {
         PinballTable table;
         PhysicsTweaker tweaker;
-        float udt;
 
         public override void LoadContent(ContentManager content, GraphicsDevice dev)
         {
@@ -45,9 +44,8 @@ namespace Pinball360
         public override bool Update(float dt)
         {
             base.Update(dt);
-            udt = dt;
 
-            table.Update(udt);
+            table.Update(dt);
             tweaker.Update();
 
             return true;

@@ -906,15 +906,13 @@ namespace Pinball360
                 y = (int)(y * 2 * stringScale);
             }
 
-            Color s = new Color(0, 0, 0);
-
             for (int i = -stroke; i <= stroke; i++)
                 if (i != 0)
                     for (int j = -stroke; j <= stroke; j++)
                         if (j != 0)
                         {
                             sb.DrawString(font, str, new Vector2(x - i + shadow, y - j + shadow), new Color(0, 0, 0, 10), 0f, Vector2.Zero, stringScale, SpriteEffects.None, 0);
-                            sb.DrawString(font, str, new Vector2(x - i, y - j), s, 0f, Vector2.Zero, stringScale, SpriteEffects.None, 0);
+                            sb.DrawString(font, str, new Vector2(x - i, y - j), strokeColor, 0f, Vector2.Zero, stringScale, SpriteEffects.None, 0);
                         }
 
             sb.DrawString(font, str, new Vector2(x + shadow, y + shadow), new Color(0, 0, 0, 10), 0f, Vector2.Zero, stringScale, SpriteEffects.None, 0);

@@ -60,7 +60,7 @@ namespace Pinball360
             foreach (EffectPass pass in effect.CurrentTechnique.Passes)
             {
                 pass.Apply();
-                dev.DrawUserPrimitives<VertexPositionColor>(PrimitiveType.TriangleStrip, vertices, 0, (int)vertexCount - 2);
+                dev.DrawUserPrimitives<VertexPositionColor>(PrimitiveType.TriangleStrip, vertices, 0, vertexCount - 2);
             }
         }
 

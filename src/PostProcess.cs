@@ -40,9 +40,8 @@ namespace Pinball360
 
         public void Render()
         {
-            float d = Settings.ColorCorrection * 0.12f;
             effect.CurrentTechnique = effect.Techniques["PostProcess"];
-            effect.Parameters["CorrectionLevel"].SetValue(d);
+            effect.Parameters["CorrectionLevel"].SetValue(Settings.ColorCorrection * 0.12f);
 
             dev.SetRenderTarget(null);
             dev.Clear(Color.Black);

@@ -265,9 +265,7 @@ namespace Pinball360
         public static void Save()
         {
             Storage.IsolatedStorageFile settings = Storage.IsolatedStorageFile.GetUserStoreForApplication();
-            Storage.IsolatedStorageFileStream stream = null;
-
-            stream = settings.OpenFile(StorageFilename, FileMode.Create);
+            Storage.IsolatedStorageFileStream stream = settings.OpenFile(StorageFilename, FileMode.Create);
 
             if (stream != null)
             {

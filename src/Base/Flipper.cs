@@ -14,7 +14,7 @@ namespace Pinball360.Base
     /// </summary>
     public class Flipper
     {
-        private const float RestAngle = 0.38f;
+        public const float RestAngle = 0.38f;
 
         private Body body;
         private PhysicalConstants physics;

@@ -451,8 +451,7 @@ namespace Pinball360.Base
             foreach (var light in lights.Values) light.Update(dt);
 
             float scale = 100;
-            float totalPixels = scoreDisplay.ExtraPixels;
-            float fade = totalPixels * (1f / 60f);
+            float fade = scoreDisplay.ExtraPixels * (1f / 60f);
             float scrollMax = -27.3f + (scale * 1f / 32f) - fade;
             float scrollMin = 6.4f;
             if (Settings.ZoomOut == 1)
@@ -475,7 +474,7 @@ namespace Pinball360.Base
             world.Step(dt * physics.TimeScale);
             if (physicsRenderer != null) physicsRenderer.ScrollPosition = scrollPosition;
 
-            float pos = (-(scrollPosition - 4.8f)) * ((float)TableWidth / 32f) + 135f;
+            float pos = (-(scrollPosition - 4.8f)) * (TableWidth / 32f) + 135f;
             pos *= 1280f / 1920f;
             if (Settings.ZoomOut == 0) sourceRenderRectangle = new Rectangle(0, (int)pos, 1280, 720);
             else if (Settings.ZoomOut == 1) sourceRenderRectangle = new Rectangle(0, (int)pos, 1280, 960);
@@ -752,8 +751,7 @@ namespace Pinball360.Base
             foreach (var light in lights.Values) light.Update(dt);
 
             float scale = 100;
-            float totalPixels = scoreDisplay.ExtraPixels;
-            float fade = totalPixels * (1f / 60f);
+            float fade = scoreDisplay.ExtraPixels * (1f / 60f);
             float scrollMax = -27.3f + (scale * 1f / 32f) - fade;
             float scrollMin = 6.4f;
             if (Settings.ZoomOut == 1)
@@ -783,7 +781,7 @@ namespace Pinball360.Base
             if (scrollPosition > scrollMin) scrollPosition = scrollMin;
             if (physicsRenderer != null) physicsRenderer.ScrollPosition = scrollPosition;
 
-            float pos = (-(scrollPosition - 4.8f)) * ((float)TableWidth / 32f) + 135f;
+            float pos = (-(scrollPosition - 4.8f)) * (TableWidth / 32f) + 135f;
             pos *= 1280f / 1920f;
             if (Settings.ZoomOut == 0) sourceRenderRectangle = new Rectangle(0, (int)pos, 1280, 720);
             else if (Settings.ZoomOut == 1) sourceRenderRectangle = new Rectangle(0, (int)pos, 1280, 960);
@@ -811,7 +809,7 @@ namespace Pinball360.Base
 
         protected Vector2 ProjectVector(Vector2 v)
         {
-            float scale = (float)TableWidth / 32f;
+            float scale = TableWidth / 32f;
             if (PinballGame.FullHD) return new Vector2(v.X * scale, (v.Y + scrollPosition - 4.8f) * scale - 135f);
             else if (Settings.ZoomOut == 0) return new Vector2(v.X * scale * 2f / 3f, ((v.Y + scrollPosition - 4.8f) * scale - 135f) * 2f / 3f);
             else if (Settings.ZoomOut == 1) return new Vector2(160f + v.X * scale * 1f / 2f, ((v.Y + scrollPosition - 4.8f) * scale - 135f) * 1f / 2f);
@@ -863,8 +861,7 @@ namespace Pinball360.Base
             }
             plungerVector = ProjectVector(plunger.Position);
             int plungerOffset = (int)((1f - plunger.Retraction) * 68f);
-            int ph = 71 - plungerOffset;
-            plungerDestRect = new Rectangle((dev.Viewport.Width - TableWidth) / 2 + (int)plungerVector.X, (int)plungerVector.Y + plungerOffset, 32, ph);
+            plungerDestRect = new Rectangle((dev.Viewport.Width - TableWidth) / 2 + (int)plungerVector.X, (int)plungerVector.Y + plungerOffset, 32, 71 - plungerOffset);
             spriteBatch.Draw(plungerTexture, plungerDestRect, globalLight);
 
             scoreDisplay.Render(spriteBatch, state == PinballTableState.StateQuit);

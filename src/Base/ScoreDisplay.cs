@@ -115,8 +115,8 @@ namespace Pinball360.Base
             if (state == ScoreDisplayState.Join)
             {
                 // A new game: nobody has joined yet and no letter is collected
-                Array.Clear(joined, 0, 4);
-                Array.Clear(letters, 0, 10);
+                Array.Clear(joined, 0, joined.Length);
+                Array.Clear(letters, 0, letters.Length);
             }
             this.state = state;
             stateTime = state == ScoreDisplayState.Join ? JoinTime :
@@ -168,7 +168,7 @@ namespace Pinball360.Base
 
         public void ResetHardboiled()
         {
-            Array.Clear(letters, 0, 10);
+            Array.Clear(letters, 0, letters.Length);
         }
 
         public void QuitMessage(bool inGame)

@@ -542,8 +542,7 @@ namespace Pinball
                     player.Bonus += 55;
                 }
 
-                var temp = index;
-                LightFlickerToOn(temp, () =>
+                LightFlickerToOn(index, () =>
                 {
                     if (lights[PinballTable_Silo.LightSkillShotA].State == TableLightState.On &&
                         lights[PinballTable_Silo.LightSkillShotB].State == TableLightState.On &&

@@ -433,7 +433,6 @@ namespace Pinball
         private void DrawBounceBoxes(SpriteBatch sb, int nudgeOffset)
         {
             float scaleFix = 1f;
-            int offset = 0;
             if (!PinballGame.FullHD)
             {
                 if (Settings.ZoomOut == 0)
@@ -452,7 +451,7 @@ namespace Pinball
             Vector2 pos1 = ProjectVector(new Vector2(5.4666667f, 34.533333f));
             Vector2 pos2 = ProjectVector(new Vector2(21.4f, 34.533333f));
             
-            sb.Draw(bounceBoxTexture, new Rectangle((int)(pos1.X) + offset, (int)(pos1.Y) + nudgeOffset, (int)(154 * scaleFix), (int)(306 * scaleFix)), new Rectangle(0, 0, 154, 306), new Color(1f, 1f, 1f, bounceBoxLights[0]));
+            sb.Draw(bounceBoxTexture, new Rectangle((int)(pos1.X), (int)(pos1.Y) + nudgeOffset, (int)(154 * scaleFix), (int)(306 * scaleFix)), new Rectangle(0, 0, 154, 306), new Color(1f, 1f, 1f, bounceBoxLights[0]));
             sb.Draw(bounceBoxTexture, new Rectangle((int)(pos2.X), (int)(pos2.Y) + nudgeOffset, (int)(154 * scaleFix), (int)(306 * scaleFix)), new Rectangle(154, 0, 154, 306), new Color(1f, 1f, 1f, bounceBoxLights[1]));
         }
 
@@ -479,7 +478,6 @@ namespace Pinball
                     scaleFix = 0.5f;
                 }
             }
-            float offsetX = 0f;
             float offsetY = 0f;
             if (Settings.ZoomOut == 2)
             {
@@ -488,9 +486,9 @@ namespace Pinball
             Vector2 pos1 = ProjectVector(new Vector2(20.483334f, 8.933333f));
             Vector2 pos2 = ProjectVector(new Vector2(13.1f, 8.5f));
             Vector2 pos3 = ProjectVector(new Vector2(11.166667f, 16.766666f));
-            pos1 += new Vector2(offsetX, offsetY + nudgeOffset);
-            pos2 += new Vector2(offsetX, offsetY + nudgeOffset);
-            pos3 += new Vector2(offsetX, offsetY + nudgeOffset);
+            pos1 += new Vector2(0f, offsetY + nudgeOffset);
+            pos2 += new Vector2(0f, offsetY + nudgeOffset);
+            pos3 += new Vector2(0f, offsetY + nudgeOffset);
             switch (element)
             {
                 case 0: sb.Draw(foregroundElementsTexture, pos1, new Rectangle(0, TwoThirds(605), TwoThirds(237), TwoThirds(222)), new Color(1f, 1f, 1f, 1f), 0f, Vector2.Zero, new Vector2(scaleFix, scaleFix), SpriteEffects.None, 0f); break;

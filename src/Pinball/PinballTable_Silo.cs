@@ -104,10 +104,7 @@ namespace Pinball
         public override void LoadContent(Microsoft.Xna.Framework.Content.ContentManager content)
         {
             float flipperOffsetX = 0.2f;
-            float flipperOffsetY = 0.12f;
-
-            flipperOffsetX = 0.2f;
-            flipperOffsetY = 0.06f;
+            float flipperOffsetY = 0.06f;
 
             flippers.Add(new Flipper(world, new Vector2(9.8f + flipperOffsetX, 43.6f + flipperOffsetY), physics, 3.7f, 0.65f, 0.4f));
             flippers.Add(new Flipper(world, new Vector2(19.65f - flipperOffsetX, 43.6f + flipperOffsetY), physics, 3.7f, 0.65f, 0.4f));
