@@ -278,7 +278,7 @@ namespace Pinball360
                 if (selectionOffset <= 0)
                 {
                     selectionOffset = 0f;
-                    cannotSelect = false;
+                    if (currentMenuState == MenuState.Active) cannotSelect = false;
                 }
             }
 
@@ -675,12 +675,12 @@ namespace Pinball360
 
             if (showLocalScores)
             {
-                rect = new Rectangle(1005, 347, 64, 30);
+                rect = PinballGame.FullHD ? new Rectangle(1508, 521, 96, 45) : new Rectangle(1005, 347, 64, 30);
                 sb.Draw(localGlobalTexture, rect, new Rectangle(0, 0, 97, 45), new Color(1f, 1f, 1f, hiscoreVisibility));
             }
             else
             {
-                rect = new Rectangle(1069, 347, 79, 30);
+                rect = PinballGame.FullHD ? new Rectangle(1604, 521, 118, 45) : new Rectangle(1069, 347, 79, 30);
                 sb.Draw(localGlobalTexture, rect, new Rectangle(97, 0, 118, 45), new Color(1f, 1f, 1f, hiscoreVisibility));
             }
 

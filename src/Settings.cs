@@ -214,7 +214,7 @@ namespace Pinball360
 
         public static void Load()
         {
-            Storage.IsolatedStorageFile settings = Storage.IsolatedStorageFile.GetUserStoreForApplication();
+            using Storage.IsolatedStorageFile settings = Storage.IsolatedStorageFile.GetUserStoreForApplication();
             if (settings.FileExists(StorageFilename))
             {
                 Storage.IsolatedStorageFileStream stream = null;
@@ -264,7 +264,7 @@ namespace Pinball360
 
         public static void Save()
         {
-            Storage.IsolatedStorageFile settings = Storage.IsolatedStorageFile.GetUserStoreForApplication();
+            using Storage.IsolatedStorageFile settings = Storage.IsolatedStorageFile.GetUserStoreForApplication();
             Storage.IsolatedStorageFileStream stream = settings.OpenFile(StorageFilename, FileMode.Create);
 
             if (stream != null)

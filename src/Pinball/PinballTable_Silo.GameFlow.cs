@@ -438,6 +438,7 @@ namespace Pinball
             {   
                 scoreDisplay.CancelCrimeSpree();
                 OnCrimeSpreeEnded(this, null);
+                shootAgainTimer?.Cancel();
                 ShootAgain();
                 return;
             }

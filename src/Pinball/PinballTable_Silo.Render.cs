@@ -142,7 +142,7 @@ namespace Pinball
                             flipperDestRect = new Rectangle((int)flipperVector.X, (int)flipperVector.Y + renderOffsetY, 150, 150);
 
                 int shadowOffset = Pinball360.Settings.ZoomOut == 1 ? 14 : (Pinball360.Settings.ZoomOut == 2 ? 9 : 18);
-                Rectangle shadowDestRect = new Rectangle(flipperDestRect.X, flipperDestRect.Y + shadowOffset + renderOffsetY, flipperDestRect.Width, flipperDestRect.Height);
+                Rectangle shadowDestRect = new Rectangle(flipperDestRect.X, flipperDestRect.Y + shadowOffset, flipperDestRect.Width, flipperDestRect.Height);
                 spriteBatch.Draw(flipperShadowTexture, shadowDestRect, flipperSourceRect, shadowColor, flipper.Rotation + Pinball360.Base.Flipper.RestAngle * (flipper.IsLeft ? -1 : 1),
                     new Vector2((256 - (flipper.IsLeft ? 5 : -1)), 256), flipper.IsLeft ? SpriteEffects.None : SpriteEffects.FlipHorizontally, 0);
 

@@ -82,7 +82,7 @@ namespace Pinball360.ScoreSharing
 
         public void Save()
         {
-            var store = Storage.IsolatedStorageFile.GetUserStoreForApplication();
+            using var store = Storage.IsolatedStorageFile.GetUserStoreForApplication();
             using (var writer = new BinaryWriter(store.OpenFile(StorageFilename, FileMode.Create)))
             {
                 for (int i = 0; i < scoreCount; ++i)
@@ -96,7 +96,7 @@ namespace Pinball360.ScoreSharing
 
         private void Load()
         {
-            var store = Storage.IsolatedStorageFile.GetUserStoreForApplication();
+            using var store = Storage.IsolatedStorageFile.GetUserStoreForApplication();
             if (!store.FileExists(StorageFilename))
                 return;
             using (var reader = new BinaryReader(store.OpenFile(StorageFilename, FileMode.Open)))

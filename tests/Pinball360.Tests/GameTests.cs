@@ -19,7 +19,14 @@ namespace Pinball360.Tests
                 Assert.IsType<GameState_Menu>(game.State);
 
                 game.Run(1.5f);
+                game.Set(1, Buttons.A, true);
+                game.Run(0.1f);
+                game.Set(1, Buttons.A, false);
+                // A move during the fade-out leaves the menu locked: a second A opens no other menu
+                game.Set(1, Buttons.DPadDown, true);
+                game.Run(0.1f);
                 game.Press(1, Buttons.A);
+                Assert.Equal(Menu.None, TestGame.Get(game.State, "nextMenu"));
                 game.Run(1f);
                 Assert.IsType<GameState_Game>(game.State);
             }

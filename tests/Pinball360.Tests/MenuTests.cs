@@ -44,6 +44,21 @@ namespace Pinball360.Tests
                 game.Run(0.3f);
                 game.Press(1, Buttons.X);
                 Assert.False((bool)Menu(game, "showLocalScores"));
+
+                // In full HD the "global" label sits on the scaled panel's top edge
+                var target = new RenderTarget2D(game.GraphicsDevice, 1920, 1080);
+                var pixels = new Color[1920 * 1080];
+                PinballGame.FullHD = true;
+                try
+                {
+                    game.GraphicsDevice.SetRenderTarget(target);
+                    game.State.Render(new SpriteBatch(game.GraphicsDevice), 0f);
+                    game.GraphicsDevice.SetRenderTarget(null);
+                }
+                finally { PinballGame.FullHD = false; }
+                target.GetData(pixels);
+                Assert.Equal(new Color(0xa0, 0xb0, 0xd0), pixels[540 * 1920 + 1660]);
+                Assert.NotEqual(new Color(0xa0, 0xb0, 0xd0), pixels[360 * 1920 + 1100]);
                 for (int i = 0; i < 6; i++)
                     game.Press(1, Buttons.Y);
                 Assert.Equal(1, Menu(game, "currentScorePage"));

@@ -209,7 +209,9 @@ namespace Pinball360.Tests
                 Assert.Equal(1, TableTests.Player(game).BallNumber);
 
                 TestGame.Call(table, "StartPlay");
-                game.Run(10.5f);
+                game.Run(1f);
+                Assert.Equal(TableLightState.Flicker, Light(game, Silo.LightExtraBallMiddle).State);
+                game.Run(9.5f);
                 TableTests.Drain(game);
                 Assert.Equal(PinballTableState.StateBallOut, Table<PinballTableState>(game, "state"));
             }
